@@ -8,7 +8,7 @@ using System.Windows.Forms;
 
 public class RespawnHandler : Script
 {
-    public static void Heist1(int setup, int stage, String reason, Boolean wasdead)
+    public static void Heist1(int setup, int stage, String reason, Boolean wasdead = false)
     {
         switch (setup)
         {

@@ -82,7 +82,7 @@ public class Utils : Script
     }
 
     //little bit shortened ped spawning
-    public static Ped SpawnPed(Model pedname, Vector3 location, float heading, Boolean friendly)
+    public static Ped SpawnPed(Model pedname, Vector3 location, float heading, Boolean friendly = false)
     {
         var pedObject = World.CreatePed(pedname, location);
         pedObject.Heading = heading;

@@ -1,0 +1,57 @@
+// Stand-in for Script Hook V .NET (v2) and GTA V: the enums the mod names. Values are the stand-in's own,
+// except the models that the mod also spawns by number, which carry that number.
+namespace GTA
+{
+    public enum PedHash : uint
+    {
+        Michael = 1, Franklin, Trevor, Lester, BallaOrig01GMY, BallaEast01GMY, Swat01SMY, MerryWeatherCutscene,
+        Blackops01SMY, Blackops02SMY, Hillbilly01AMM, Hillbilly02AMM,
+        Paige = unchecked((uint)-1715797768),
+    }
+
+    public enum VehicleHash : uint
+    {
+        Baller2 = 1, Mule3, Riot, Insurgent, Mesa3, Rebel,
+        Insurgent2 = 2071877360, Buffalo2 = 736902334, Buzzard = 788747387, Savage = unchecked((uint)-82626025),
+    }
+
+    public enum WeaponHash : uint
+    {
+        Pistol = 1, APPistol, MicroSMG, AssaultRifle, CarbineRifle, SawnOffShotgun, AssaultShotgun, SniperRifle, Minigun,
+    }
+
+    public enum VehicleSeat
+    {
+        Any = -2, Driver = -1, Passenger = 0, LeftRear = 1, RightRear = 2,
+    }
+
+    public enum VehicleColor
+    {
+        MetallicBlack, MetallicWhite, MetallicBlue, MatteBlack, MatteGreen,
+    }
+
+    public enum BlipColor
+    {
+        White, Red, Green, Blue, Yellow,
+    }
+
+    public enum BlipSprite
+    {
+        Standard, Heist,
+    }
+
+    public enum Relationship
+    {
+        Companion, Respect, Like, Neutral, Dislike, Hate,
+    }
+
+    public enum Font
+    {
+        ChaletLondon, HouseScript, ChaletComprimeCologne, Pricedown,
+    }
+
+    // Named by the mod's "using Keys = GTA.Control;" alias; no member is used.
+    public enum Control
+    {
+    }
+}
