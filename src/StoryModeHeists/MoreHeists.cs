@@ -15,7 +15,7 @@ public class MoreHeists : Script
 	public static bool debug = false;
 	
 	// Ini settings handlers.
-	public static IniFile settings = new IniFile("scripts\\StoryModeHeistsData.ini");
+	public static IniFile settings = new IniFile("scripts/StoryModeHeistsData.ini");
 	public static LocaleHandler locale = new LocaleHandler();
 	
 	// General mod settings.
@@ -318,7 +318,7 @@ public class MoreHeists : Script
 			{
 				String text = Game.GetUserInput("Enter Details", 200);
 				
-				System.IO.StreamWriter writer = new System.IO.StreamWriter(desktop + "\\CoordReport.txt", true);
+				System.IO.StreamWriter writer = new System.IO.StreamWriter(desktop + "/CoordReport.txt", true);
 				string myCoordinateString = "new Vector3(" + Game.Player.Character.Position.X + "f, " + Game.Player.Character.Position.Y + "f, " + Game.Player.Character.Position.Z + "f) Heading = " +Game.Player.Character.Heading + "f";
 				writer.WriteLine();
 				writer.WriteLine(text);
@@ -354,7 +354,7 @@ public class MoreHeists : Script
 			Load();
 		}
 		
-		if (File.Exists("scripts\\\\StoryModeHeistsData.ini"))
+		if (File.Exists("scripts/StoryModeHeistsData.ini"))
 		{
 			spawnLester();
 			spawnLesterCar();
@@ -377,9 +377,9 @@ public class MoreHeists : Script
 			UI.ShowSubtitle("~r~Error: ~w~ The ~b~StoryModeHeistsData.ini~w~ file is missing!", 1000000);
 		}
 		
-		if (File.Exists("scripts\\\\StoryModeHeistsLocale.ini"))
+		if (File.Exists("scripts/StoryModeHeistsLocale.ini"))
 		{
-			locale.locale  = new IniFile("scripts\\StoryModeHeistsLocale.ini");
+			locale.locale  = new IniFile("scripts/StoryModeHeistsLocale.ini");
 		}
 		else
 		{
@@ -480,7 +480,7 @@ public class MoreHeists : Script
 	
 	public static void Load()
 	{
-		if (File.Exists("scripts\\\\StoryModeHeistsData.ini"))
+		if (File.Exists("scripts/StoryModeHeistsData.ini"))
 		{
 			string enable_disable_conv = settings.Read("Settings", "enable_conversations_between_m_and_l");
 			string put_on_mask_hotkey = settings.Read("Settings", "put_on_mask_hotkey");
@@ -531,7 +531,7 @@ public class MoreHeists : Script
 		else
 		{
 			Stream myStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("StoryModeHeists.Resources.StoryModeHeistsData.ini");
-			FileStream myFile = new FileStream("scripts\\\\StoryModeHeistsData.ini", FileMode.CreateNew);
+			FileStream myFile = new FileStream("scripts/StoryModeHeistsData.ini", FileMode.CreateNew);
 			
 			for (int i = 0; i < myStream.Length; i++)
 			{
@@ -546,7 +546,7 @@ public class MoreHeists : Script
 	
 	public static void Save()
 	{
-		if (File.Exists("scripts\\\\StoryModeHeistsData.ini"))
+		if (File.Exists("scripts/StoryModeHeistsData.ini"))
 		{
 			settings.Write("Savings", "heist_started_by_player", Convert.ToString(StartedHeist));
 			settings.Write("Savings", "current_heist_setup_mission", Convert.ToString(CurrentSetup));
@@ -577,10 +577,10 @@ public class MoreHeists : Script
 			conv = Convert.ToBoolean(settings.Read("Settings", "enable_conversations_between_m_and_l"));
 		}
 		
-		File.Delete("scripts\\\\StoryModeHeistsData.ini");
+		File.Delete("scripts/StoryModeHeistsData.ini");
 		
 		Stream myStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("StoryModeHeists.Resources.StoryModeHeistsData.ini");
-		FileStream myFile = new FileStream("scripts\\\\StoryModeHeistsData.ini", FileMode.CreateNew);
+		FileStream myFile = new FileStream("scripts/StoryModeHeistsData.ini", FileMode.CreateNew);
 		
 		for (int i = 0; i < myStream.Length; i++)
 		{
