@@ -15,8 +15,10 @@ sealed class Play : IDisposable
     public bool Keep;
     int mark;
 
-    // Progress after the first contact and the first visit.
-    public const string Visited = "[Settings]\nenable_conversations_between_m_and_l=True\nenable_disable_hotkey=121\ncancel_mission_no_shift_hotkey=46\nput_on_mask_hotkey=88\n[Savings]\nheist_started_by_player=0\ncurrent_heist_setup_mission=0\nhas_received_text_message=True\nhas_completed_first_time_run=True\n";
+    // A data file with the default settings and the given progress.
+    public static string Saves(int started = 0, int setup = 0, bool message = true, bool visited = true, bool conversations = true) =>
+        "[Settings]\nenable_conversations_between_m_and_l=" + conversations + "\nenable_disable_hotkey=121\ncancel_mission_no_shift_hotkey=46\nput_on_mask_hotkey=88\n"
+        + "[Savings]\nheist_started_by_player=" + started + "\ncurrent_heist_setup_mission=" + setup + "\nhas_received_text_message=" + message + "\nhas_completed_first_time_run=" + visited + "\n";
 
     public Play(bool locale = true, string data = null, string dir = null)
     {
