@@ -55,7 +55,7 @@ public class DaddysLittleGirl_S3 : Script
 
 
 		bool busted = Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, Game.Player, true);
-		if(busted)
+		if(busted && MoreHeists.CurrentSetup == 3)
 		{
 			Stop();
 			Utils.WasBusted();

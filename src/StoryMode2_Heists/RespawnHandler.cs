@@ -37,7 +37,7 @@ public class RespawnHandler : Script
                         {
                             p.Delete();
                         }
-                        DaddysLittleGirl_S1.setup = new Boolean[] { true, true, false, false, false, false };
+                        DaddysLittleGirl_S1.setup = new Boolean[] { true, false, false, false, false, false };
                         break;
                     case 3:
                         RespawnPlayer(new Vector3(64.54906F, -2605.264F, 6.002545F), 143.4873F, reason, wasdead);
@@ -239,8 +239,8 @@ public class RespawnHandler : Script
                         break;
                     case 5:
                         RespawnPlayer(new Vector3(740.7856F, -981.6956F, 24.73232F), 96.08937F, reason, wasdead);
-                        RespawnPed(DaddysLittleGirl_S2.franklin, new Vector3(740.7856F, -981.6956F, 24.73232F), 96.08937F);
-                        RespawnPed(DaddysLittleGirl_S2.trevor, new Vector3(740.7856F, -981.6956F, 24.73232F), 96.08937F);
+                        RespawnPed(DaddysLittleGirl_S3.franklin, new Vector3(740.7856F, -981.6956F, 24.73232F), 96.08937F);
+                        RespawnPed(DaddysLittleGirl_S3.trevor, new Vector3(740.7856F, -981.6956F, 24.73232F), 96.08937F);
 
                         foreach (Ped p in DaddysLittleGirl_S3.ShootingGuys)
                         {
@@ -258,6 +258,7 @@ public class RespawnHandler : Script
                         {
                             v.Delete();
                         }
+                        DaddysLittleGirl_S3.LabVehicles.Clear();
 
                         DaddysLittleGirl_S3.LabVehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(744.7856F, -981.6956F, 24.73232F), 96.08937F));
 

@@ -34,7 +34,7 @@ public class DaddysLittleGirl_S1 : Script
         {
             bool busted = Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, Game.Player, true);
 
-            if (busted)
+            if (busted && MoreHeists.CurrentSetup == 1)
             {
                 Stop();
                 Utils.WasBusted();

@@ -51,7 +51,7 @@ public class DaddysLittleGirl_S4 : Script
         if (MoreHeists.InMission && !MoreHeists.IsDeadOrFailed)
         {
             var player_busted = Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, Game.Player, true);
-            if (player_busted) { Stop(); Utils.WasBusted(); }
+            if (player_busted && MoreHeists.CurrentSetup == 4) { Stop(); Utils.WasBusted(); }
             if (MoreHeists.CurrentSetup == 4)
             {
                 if (!player_busted)

@@ -30,7 +30,7 @@ public class DaddysLittleGirl_S2 : Script
         if (MoreHeists.InMission && !MoreHeists.IsDeadOrFailed)
         {
             var busted = Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, Game.Player, true);
-            if (busted)
+            if (busted && MoreHeists.CurrentSetup == 2)
             {
                 Stop();
                 Utils.WasBusted();

@@ -41,7 +41,7 @@ public class DaddysLittleGirl_Finale : Script
     private void onTick(object sender, EventArgs e) {
         if (MoreHeists.InMission && !MoreHeists.IsDeadOrFailed) {
             bool Busted = Function.Call < bool > (Hash.IS_PLAYER_BEING_ARRESTED, Game.Player, true);
-            if (Busted) //busted
+            if (Busted && MoreHeists.CurrentSetup == 5) //busted
             {
                 Stop();
 
