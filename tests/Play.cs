@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using GTA;
 using GTA.Math;
@@ -33,18 +32,14 @@ sealed class Play : IDisposable
             File.WriteAllText(Path.Combine(Dir, "scripts", "StoryModeHeistsData.ini"), data);
         }
         Directory.SetCurrentDirectory(Dir);
+        DaddysLittleGirl_S3._timer.Stop();
         Host = new ScriptHost();
-        StopTimer();
         foreach (Type t in typeof(MoreHeists).Assembly.GetTypes())
         {
             t.TypeInitializer?.Invoke(null, null);
         }
         Host.Load(typeof(MoreHeists).Assembly.Location);
     }
-
-    // Setup 3's real-time timer, apart so that its class is first set up once the game is there.
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    static void StopTimer() => DaddysLittleGirl_S3._timer.Stop();
 
     public static Ped Player => Game.Player.Character;
 
@@ -84,10 +79,34 @@ sealed class Play : IDisposable
         GoTo(MoreHeists.Lester.Position + new Vector3(1, 0, 0));
     }
 
+    // A game whose saved progress is at the given setup, continued at Lester's desk.
+    public static Play Continue(int setup)
+    {
+        var play = new Play(data: Saves(1, setup, conversations: false));
+        play.AtDesk();
+        play.Key(Keys.Return);
+        play.Frames();
+        return play;
+    }
+
+    public static void Seat(Vehicle vehicle, params Ped[] peds)
+    {
+        foreach (Ped p in peds)
+        {
+            p.SetIntoVehicle(vehicle, p == Player ? -1 : -2);
+        }
+    }
+
+    // The player gets out of whatever they drive and goes far away.
+    public void Leave(Vector3 place)
+    {
+        GoTo(place + new Vector3(0, 150, 0));
+    }
+
     public void Dispose()
     {
         Host.Quit();
-        StopTimer();
+        DaddysLittleGirl_S3._timer.Stop();
         Directory.SetCurrentDirectory(Path.GetTempPath());
         if (!Keep)
         {

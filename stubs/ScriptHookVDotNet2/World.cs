@@ -72,8 +72,21 @@ namespace GTA
     public static class Game
     {
         internal static string NextInput;
+        static Player player;
 
-        public static Player Player { get; internal set; }
+        // The game is there before any script: asked for before a ScriptHost is made, the player comes with a new game.
+        public static Player Player
+        {
+            get
+            {
+                if (player == null)
+                {
+                    new ScriptHost();
+                }
+                return player;
+            }
+            internal set => player = value;
+        }
         public static bool MissionFlag { get; set; }
 
         public static void DoAutoSave()
