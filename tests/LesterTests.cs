@@ -138,6 +138,26 @@ public class LesterTests
         }
     }
 
+    [Theory]
+    [InlineData(3, "subtitle: Go to the ~y~meeting point~w~.")]
+    [InlineData(4, "subtitle: Go to the ~y~farm~w~.")]
+    [InlineData(5, "subtitle: Go to the ~y~factory~w~.")]
+    public void ACancelledSetupIsContinuedAfresh(int setup, string start)
+    {
+        using (var play = Play.Continue(setup))
+        {
+            play.GoTo(setup == 3 ? DaddysLittleGirl_S3.ParkNearLoc : DaddysLittleGirl_S4.ParkNearLoc);
+            play.Frames();
+            play.Key(Keys.Delete | Keys.Shift);
+            play.GoTo(MoreHeists.Lester.Position);
+            play.Key(Keys.Return);
+            play.Frames(3);
+            string[] shown = play.Shown();
+            Assert.DoesNotContain("text: HEIST FAILED", shown);
+            Assert.Contains(start, shown);
+        }
+    }
+
     [Fact]
     public void AfterTheFinaleCClearsTheProgressAndTheHeistStartsAgain()
     {

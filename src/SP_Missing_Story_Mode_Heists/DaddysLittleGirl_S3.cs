@@ -643,6 +643,7 @@ public class DaddysLittleGirl_S3 : Script
 		{
 			veh.Delete();
 		}
+		LabVehicles.Clear();
 		foreach (Vehicle veh in ReinforcementsVehicles)
 		{
 			veh.Delete();

@@ -443,6 +443,7 @@ public class DaddysLittleGirl_S4 : Script
         {
             vehicles.Delete();
         }
+        Vehicles.Clear();
         if (ParkNearLocBlip != null && ParkNearLocBlip.Exists())
         {
             ParkNearLocBlip.Remove();

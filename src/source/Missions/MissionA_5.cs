@@ -630,6 +630,7 @@ public class DaddysLittleGirl_Finale : Script
             item.Delete();
         foreach(var item in OwnVehicles)
             item.Delete();
+        OwnVehicles.Clear();
         foreach(var item in GangMembers)
             item.Delete();
         foreach(var item in BodyguardVehicles)
