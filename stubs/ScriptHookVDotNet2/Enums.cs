@@ -22,7 +22,7 @@ namespace GTA
 
     public enum VehicleSeat
     {
-        Any = -2, Driver = -1, Passenger = 0, LeftRear = 1, RightRear = 2,
+        Any = -2, Driver = -1, LeftRear = 1, RightRear = 2,
     }
 
     public enum VehicleColor
@@ -32,17 +32,17 @@ namespace GTA
 
     public enum BlipColor
     {
-        White, Red, Green, Blue, Yellow,
+        Red = 1, Green, Blue, Yellow,
     }
 
     public enum BlipSprite
     {
-        Standard, Heist,
+        Heist = 1,
     }
 
     public enum Relationship
     {
-        Companion, Respect, Like, Neutral, Dislike, Hate,
+        Companion, Respect, Neutral = 3, Hate = 5,
     }
 
     public enum Font
