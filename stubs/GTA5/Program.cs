@@ -95,13 +95,9 @@ static class Program
         Console.WriteLine("player: " + player.Character + " money $" + player.Money + " wanted " + player.WantedLevel);
         foreach (object o in World.Objects.Values)
         {
-            if (o is Ped p)
+            if (o is Entity e)
             {
-                Console.WriteLine("  " + p + " at " + p.Position + " health " + p.Health + (p.IsInVehicle() ? " in " + p.CurrentVehicle : ""));
-            }
-            else if (o is Entity e)
-            {
-                Console.WriteLine("  " + e + " at " + e.Position + " health " + e.Health);
+                Console.WriteLine("  " + e + " at " + e.Position + " health " + e.Health + (e is Ped p && p.IsInVehicle() ? " in " + p.CurrentVehicle : ""));
             }
             else if (o is Blip b)
             {

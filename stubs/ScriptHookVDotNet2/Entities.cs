@@ -92,7 +92,7 @@ namespace GTA
             }
         }
 
-        public Blip CurrentBlip => World.Blips.FirstOrDefault(b => b.entity == this) ?? new Blip();
+        public Blip CurrentBlip => World.Objects.Values.OfType<Blip>().FirstOrDefault(b => b.entity == this) ?? new Blip();
 
         public Blip AddBlip() => new Blip(this, default(Vector3));
 
@@ -277,7 +277,6 @@ namespace GTA
             entity = on;
             exists = true;
             Handle = World.Add(this);
-            World.Blips.Add(this);
             ScriptHost.Current.Show("+ blip #" + Handle + (on != null ? " on " + on : " at " + at));
         }
 
@@ -296,7 +295,6 @@ namespace GTA
             if (exists)
             {
                 exists = false;
-                World.Blips.Remove(this);
                 World.Objects.Remove(Handle);
                 ScriptHost.Current.Show("- blip #" + Handle + " removed");
             }

@@ -9,14 +9,12 @@ namespace GTA
     public static class World
     {
         internal static readonly Dictionary<int, object> Objects = new Dictionary<int, object>();
-        internal static readonly List<Blip> Blips = new List<Blip>();
         static int nextHandle;
         static Camera rendering;
 
         internal static void Reset()
         {
             Objects.Clear();
-            Blips.Clear();
             nextHandle = 1;
             rendering = null;
             Game.Player = new Player(new Ped(PedHash.Michael, new Vector3(-813.6f, 179.5f, 72.2f)));
