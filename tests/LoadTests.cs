@@ -60,17 +60,22 @@ public class LoadTests
         }
     }
 
-    [Fact]
-    public void AnOutdatedDataFileIsRebuiltKeepingTheProgress()
+    [Theory]
+    [InlineData("enable_disable_hotkey=117\nenable_conversations_between_m_and_l=False\n", Keys.F6, false)]
+    [InlineData("", Keys.F10, true)]
+    public void AnOutdatedDataFileIsRebuiltKeepingTheProgress(string settings, Keys hotkey, bool conversations)
     {
-        using (var play = new Play(data: "[Settings]\nenable_disable_hotkey=117\nenable_conversations_between_m_and_l=False\n[Savings]\ncrew_member_number_four=1\nheist_started_by_player=1\ncurrent_heist_setup_mission=3\nhas_received_text_message=True\nhas_completed_first_time_run=True\n"))
+        using (var play = new Play(data: "[Settings]\n" + settings + "[Savings]\ncrew_member_number_four=1\nheist_started_by_player=1\ncurrent_heist_setup_mission=3\nhas_received_text_message=True\nhas_completed_first_time_run=True\n"))
         {
             string data = File.ReadAllText("scripts/StoryModeHeistsData.ini");
             Assert.DoesNotContain("crew_member_number_four", data);
             Assert.Contains("put_on_mask_hotkey=88", data);
             Assert.Equal("3", play.Saved("current_heist_setup_mission"));
-            Assert.Contains("enable_disable_hotkey=117", data);
-            Assert.Equal((Keys.F6, 1, 3), (MoreHeists.HotKeys[0], MoreHeists.StartedHeist, MoreHeists.CurrentSetup));
+            Assert.Contains("enable_disable_hotkey=" + (int)hotkey, data);
+            Assert.Contains("enable_conversations_between_m_and_l=" + conversations, data);
+            Assert.Equal((hotkey, 1, 3), (MoreHeists.HotKeys[0], MoreHeists.StartedHeist, MoreHeists.CurrentSetup));
+            play.Key(hotkey);
+            Assert.True(MoreHeists.ModEnabled);
         }
     }
 

@@ -593,7 +593,7 @@ public class MoreHeists : Script
 		settings.Write("Savings", "has_received_text_message", Convert.ToString(GotMessage));
 		settings.Write("Savings", "has_completed_first_time_run", Convert.ToString(DoneTutorial));
 		
-		if (settings.Read("Settings", "enable_disable_hotkey") != "")
+		if (en_di_hotkey != "")
 		{
 			settings.Write("Settings", "enable_disable_hotkey", en_di_hotkey);
 			settings.Write("Settings", "enable_conversations_between_m_and_l", Convert.ToString(conv));
