@@ -34,16 +34,24 @@ public class HeistTests
         Assert.True(DaddysLittleGirl_S1.GangMember.IsInVehicle());
     }
 
+    // On behind his car until the deal is set up near the lookout.
+    static Vehicle ToTheDeal(Play play)
+    {
+        Vehicle car = DaddysLittleGirl_S1.GangMemberCar;
+        car.Position = DaddysLittleGirl_S1.EndLoc + new Vector3(0, 100, 0);
+        play.GoTo(car.Position + new Vector3(0, 60, 0));
+        Assert.True(DaddysLittleGirl_S1.DrugsTruck.Exists());
+        Assert.Equal(3, DaddysLittleGirl_S1.GangMembers.Count(p => p.Exists()));
+        return car;
+    }
+
     [Fact]
     public void Setup1ObserveIsPassedAtLesterAfterTheDeal()
     {
         using (var play = Play.Continue(1))
         {
             FollowTheGangMember(play);
-            Vehicle car = DaddysLittleGirl_S1.GangMemberCar;
-            car.Position = DaddysLittleGirl_S1.EndLoc + new Vector3(0, 100, 0);
-            play.GoTo(car.Position + new Vector3(0, 60, 0));
-            Assert.NotNull(DaddysLittleGirl_S1.DrugsTruck);
+            Vehicle car = ToTheDeal(play);
             car.Position = DaddysLittleGirl_S1.EndLoc;
             play.GoTo(DaddysLittleGirl_S1.ParkEndLoc);
             Assert.Contains("subtitle: Press [Z] to observe the deal.", play.Shown());
@@ -52,6 +60,22 @@ public class HeistTests
             Assert.Contains("subtitle: Go back to ~y~Lester~w~.", play.Shown());
             play.GoTo(MoreHeists.Lester.Position);
             Passed(play, "Observe", 2);
+        }
+    }
+
+    [Fact]
+    public void Setup1sDealIsSetUpAgainAfterAFail()
+    {
+        using (var play = Play.Continue(1))
+        {
+            FollowTheGangMember(play);
+            Vehicle car = ToTheDeal(play);
+            Vehicle truck = DaddysLittleGirl_S1.DrugsTruck;
+            play.GoTo(car.Position + new Vector3(0, 200, 0));
+            Failed(play, "The gang member got away.", new Vector3(347.4372f, -1740.857f, 28.90214f));
+            Assert.False(truck.Exists());
+            FollowTheGangMember(play);
+            ToTheDeal(play);
         }
     }
 
@@ -76,13 +100,14 @@ public class HeistTests
         }
     }
 
-    // Setup 3 up to the Insurgent, with the Merryweather guards alerted.
-    static void TakeTheInsurgent(Play play)
+    // Setup 3 up to the Insurgent, with the Merryweather guards alerted by a shot guard.
+    static void TakeTheInsurgent(Play play, int wanted = 2)
     {
         play.GoTo(DaddysLittleGirl_S3.ParkNearLoc);
         play.Frames();
         Assert.Contains("notification: You missed Lester's call: the meeting was a trap.", play.Shown());
-        Game.Player.WantedLevel = 2;
+        DaddysLittleGirl_S3.ShootingGuys[0].Damage(1000, Play.Player);
+        Game.Player.WantedLevel = wanted;
         play.Frames();
         Play.Seat(DaddysLittleGirl_S3.LabVehicles[0], Play.Player, DaddysLittleGirl_S3.franklin, DaddysLittleGirl_S3.trevor);
         play.Frames(2);
@@ -126,6 +151,19 @@ public class HeistTests
     }
 
     [Fact]
+    public void Setup3IsAlsoPassedWhenTheLabIsLeftWithoutCops()
+    {
+        using (var play = Play.Continue(3))
+        {
+            TakeTheInsurgent(play, wanted: 0);
+            EscapeToTheFactory(play);
+            Assert.Contains("subtitle: Deliver the Insurgent to the ~y~factory~w~.", play.Shown());
+            Assert.True(DaddysLittleGirl_S3.FactoryBlip.Exists());
+            DeliverTheInsurgent(play);
+        }
+    }
+
+    [Fact]
     public void Setup4BuzzardIsPassedOnTheHelipad()
     {
         using (var play = Play.Continue(4))
@@ -152,47 +190,81 @@ public class HeistTests
         }
     }
 
+    // The finale up to the docks' gang, in the Insurgent with the crew.
+    static void ToTheDocks(Play play)
+    {
+        var crate = new Vector3(702.4237f, -983.5818f, 24.10025f);
+        play.GoTo(crate);
+        play.Frames();
+        play.Key(Keys.E);
+        play.Frames();
+        Play.Seat(DaddysLittleGirl_Finale.OwnVehicles[0], Play.Player, DaddysLittleGirl_Finale.franklin, DaddysLittleGirl_Finale.trevor);
+        play.Frames(2);
+        play.GoTo(new Vector3(123.8413f, -2593.596f, 6.030312f));
+        play.Frames();
+        Assert.Contains("subtitle: Attack the ~r~gang~w~.", play.Shown());
+    }
+
+    // On from the docks: the girl freed and driven to the Buzzard.
+    static void FreeTheGirl(Play play)
+    {
+        Play.Player.LeaveVehicle();
+        play.GoTo(new Vector3(59.6089f, -2633.157f, 6.038398f));
+        play.GoTo(new Vector3(14.39966f, -2785.734f, 2.525951f));
+        Assert.Contains("subtitle: Press [E] to open the container.", play.Shown());
+        play.Key(Keys.E);
+        play.Frames();
+        Play.Seat(DaddysLittleGirl_Finale.OwnVehicles[0], Play.Player, DaddysLittleGirl_Finale.girl);
+        play.Frames();
+        play.GoTo(new Vector3(-721.7401f, -1473.036f, 5.000523f));
+    }
+
+    // Into the Buzzard with the crew and the girl, and to her father.
+    static void FlyToTheFather(Play play)
+    {
+        Ped girl = DaddysLittleGirl_Finale.girl;
+        Play.Seat(DaddysLittleGirl_Finale.OwnVehicles[1], Play.Player, girl, DaddysLittleGirl_Finale.franklin, DaddysLittleGirl_Finale.trevor);
+        play.Frames();
+        Assert.Contains("subtitle: Fly to the ~y~father~w~.", play.Shown());
+        play.GoTo(new Vector3(1748.923f, 3263.783f, 41.28841f));
+        girl.LeaveVehicle();
+        play.Frames();
+        girl.Position = new Vector3(1739.089f, 3275.197f, 41.14183f);
+        play.Frames();
+        Assert.Contains("subtitle: Father - 'My little girl! You're safe!'", play.Shown());
+        int money = Game.Player.Money;
+        play.Leave(new Vector3(1748.923f, 3263.783f, 41.28841f));
+        Assert.Equal(money + 2475000, Game.Player.Money);
+        Passed(play, "Finale", 6);
+    }
+
     [Fact]
     public void TheFinaleFreesTheGirlAndPaysOut()
     {
         using (var play = Play.Continue(5))
         {
-            var crate = new Vector3(702.4237f, -983.5818f, 24.10025f);
-            play.GoTo(crate);
-            play.Frames();
-            play.Key(Keys.E);
-            play.Frames();
-            Vehicle insurgent = DaddysLittleGirl_Finale.OwnVehicles[0];
-            Play.Seat(insurgent, Play.Player, DaddysLittleGirl_Finale.franklin, DaddysLittleGirl_Finale.trevor);
-            play.Frames(2);
-            play.GoTo(new Vector3(123.8413f, -2593.596f, 6.030312f));
-            play.Frames();
-            Assert.Contains("subtitle: Attack the ~r~gang~w~.", play.Shown());
+            ToTheDocks(play);
             play.Key(Keys.X);
             Assert.Contains("native GIVE_PED_HELMET(ped #1 Michael, True, 512, -1)", play.Shown());
+            FreeTheGirl(play);
+            FlyToTheFather(play);
+        }
+    }
 
-            Play.Player.LeaveVehicle();
-            play.GoTo(new Vector3(59.6089f, -2633.157f, 6.038398f));
-            play.GoTo(new Vector3(14.39966f, -2785.734f, 2.525951f));
-            Assert.Contains("subtitle: Press [E] to open the container.", play.Shown());
-            play.Key(Keys.E);
+    [Fact]
+    public void TheFinaleIsPassedAfterARespawnOnTheWayToTheFather()
+    {
+        using (var play = Play.Continue(5))
+        {
+            ToTheDocks(play);
+            FreeTheGirl(play);
+            Play.Seat(DaddysLittleGirl_Finale.OwnVehicles[1], Play.Player, DaddysLittleGirl_Finale.girl, DaddysLittleGirl_Finale.franklin, DaddysLittleGirl_Finale.trevor);
             play.Frames();
-            Ped girl = DaddysLittleGirl_Finale.girl;
-            Play.Seat(insurgent, Play.Player, girl);
+            Play.Player.Damage(1000, null);
             play.Frames();
-            play.GoTo(new Vector3(-721.7401f, -1473.036f, 5.000523f));
-            Play.Seat(DaddysLittleGirl_Finale.OwnVehicles[1], Play.Player, girl, DaddysLittleGirl_Finale.franklin, DaddysLittleGirl_Finale.trevor);
+            Failed(play, "You died.", new Vector3(-682.2125f, -1354.601f, 9.071173f));
             play.Frames();
-            play.GoTo(new Vector3(1748.923f, 3263.783f, 41.28841f));
-            girl.LeaveVehicle();
-            play.Frames();
-            girl.Position = new Vector3(1739.089f, 3275.197f, 41.14183f);
-            play.Frames();
-            Assert.Contains("subtitle: Father - 'My little girl! You're safe!'", play.Shown());
-            int money = Game.Player.Money;
-            play.Leave(new Vector3(1748.923f, 3263.783f, 41.28841f));
-            Assert.Equal(money + 2475000, Game.Player.Money);
-            Passed(play, "Finale", 6);
+            FlyToTheFather(play);
         }
     }
 
@@ -257,22 +329,35 @@ public class HeistTests
         }
     }
 
+    // X is the default mask key (the finale's test); here the data file names M.
     [Theory]
     [InlineData(2)]
     [InlineData(3)]
     [InlineData(4)]
-    public void XPutsTheMasksOnInSetups2To4(int setup)
+    [InlineData(5)]
+    public void TheMaskHotkeyPutsTheMasksOnInSetups2To4AndTheHelmetsInTheFinale(int setup)
     {
-        using (var play = Play.Continue(setup))
+        using (var play = Play.Continue(setup, mask: Keys.M))
         {
-            if (setup > 2)
+            if (setup == 5)
+            {
+                ToTheDocks(play);
+            }
+            else if (setup > 2)
             {
                 play.GoTo(setup == 3 ? DaddysLittleGirl_S3.ParkNearLoc : DaddysLittleGirl_S4.ParkNearLoc);
                 play.Frames();
             }
             play.Shown();
             play.Key(Keys.X);
+            Assert.DoesNotContain(play.Shown(), l => l.StartsWith("native") || l.Contains("task: animation"));
+            play.Key(Keys.M);
             string[] shown = play.Shown();
+            if (setup == 5)
+            {
+                Assert.Contains("native GIVE_PED_HELMET(ped #1 Michael, True, 512, -1)", shown);
+                return;
+            }
             Assert.Equal(3, shown.Count(l => l.EndsWith("task: animation mp_masks@on_foot/put_on_mask")));
             Assert.Contains("native SET_PED_COMPONENT_VARIATION(ped #1 Michael, 8, 23, 0, 0)", shown);
         }

@@ -15,8 +15,8 @@ sealed class Play : IDisposable
     int mark;
 
     // A data file with the default settings and the given progress.
-    public static string Saves(int started = 0, int setup = 0, bool message = true, bool visited = true, bool conversations = true) =>
-        "[Settings]\nenable_conversations_between_m_and_l=" + conversations + "\nenable_disable_hotkey=121\ncancel_mission_no_shift_hotkey=46\nput_on_mask_hotkey=88\n"
+    public static string Saves(int started = 0, int setup = 0, bool message = true, bool visited = true, bool conversations = true, Keys mask = Keys.X) =>
+        "[Settings]\nenable_conversations_between_m_and_l=" + conversations + "\nenable_disable_hotkey=121\ncancel_mission_no_shift_hotkey=46\nput_on_mask_hotkey=" + (int)mask + "\n"
         + "[Savings]\nheist_started_by_player=" + started + "\ncurrent_heist_setup_mission=" + setup + "\nhas_received_text_message=" + message + "\nhas_completed_first_time_run=" + visited + "\n";
 
     public Play(bool locale = true, string data = null, string dir = null)
@@ -80,9 +80,9 @@ sealed class Play : IDisposable
     }
 
     // A game whose saved progress is at the given setup, continued at Lester's desk.
-    public static Play Continue(int setup)
+    public static Play Continue(int setup, Keys mask = Keys.X)
     {
-        var play = new Play(data: Saves(1, setup, conversations: false));
+        var play = new Play(data: Saves(1, setup, conversations: false, mask: mask));
         play.AtDesk();
         play.Key(Keys.Return);
         play.Frames();

@@ -393,6 +393,7 @@ public class DaddysLittleGirl_S3 : Script
 									pedz.CurrentBlip.Remove();
 								}
 							}
+							hasBeenWanted			=	true;
 							setup[5]				=	true;
 						}
 						else if(!setup[5])
@@ -607,7 +608,7 @@ public class DaddysLittleGirl_S3 : Script
 
 	private void onKeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
 	{
-		if(e.KeyCode == Keys.X)
+		if(e.KeyCode == MoreHeists.HotKeys[2])
 		{
 			if(MoreHeists.InMission && !MoreHeists.IsDeadOrFailed)
 			{

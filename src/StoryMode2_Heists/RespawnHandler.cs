@@ -533,6 +533,7 @@ public class RespawnHandler : Script
                             }
                             Function.Call(Hash.SET_CUTSCENE_PED_COMPONENT_VARIATION, 23, 0, 0);
                             DaddysLittleGirl_Finale.setup = new Boolean[] { true, true, true, true, false, false, false, false, false, false, false };
+                            DaddysLittleGirl_Finale.inaVehicle = false;
 
                             break;
                         }

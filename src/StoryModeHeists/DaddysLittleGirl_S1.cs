@@ -137,7 +137,7 @@ public class DaddysLittleGirl_S1 : Script
 
                                         if(Utils.DistanceBetween(GangMember, ParkEndLoc) < 200)
                                         {
-                                            if(DrugsTruck == null)
+                                            if(DrugsTruck == null || !DrugsTruck.Exists())
                                             {
                                                 DrugsTruck = Utils.SpawnCar(VehicleHash.Mule3, new Vector3(33.27094f, -2649.274f, 6.005086f), 265.5266f);
                                                 GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(64.46942f, -2627.743f, 6.156404f), 358.2206f));

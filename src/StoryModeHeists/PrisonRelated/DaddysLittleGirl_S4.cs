@@ -414,7 +414,7 @@ public class DaddysLittleGirl_S4 : Script
 
     void onKeyUp(object sender, KeyEventArgs e)
     {
-        if (e.KeyCode == Keys.X)
+        if (e.KeyCode == MoreHeists.HotKeys[2])
         {
             if (MoreHeists.InMission && !MoreHeists.IsDeadOrFailed)
             {

@@ -305,7 +305,7 @@ public class DaddysLittleGirl_S2 : Script
 
     private void onKeyUp(object sender, KeyEventArgs e)
     {
-        if (e.KeyCode == Keys.X && MoreHeists.InMission && !MoreHeists.IsDeadOrFailed)
+        if (e.KeyCode == MoreHeists.HotKeys[2] && MoreHeists.InMission && !MoreHeists.IsDeadOrFailed)
         {
             if (MoreHeists.CurrentSetup == 2)
             {

@@ -608,7 +608,7 @@ public class DaddysLittleGirl_Finale : Script
                 franklin.Task.ClearAllImmediately();
             }
         }
-        if (e.KeyCode == Keys.X && MoreHeists.InMission && !MoreHeists.IsDeadOrFailed && MoreHeists.CurrentSetup == 5 && stage == 3) {
+        if (e.KeyCode == MoreHeists.HotKeys[2] && MoreHeists.InMission && !MoreHeists.IsDeadOrFailed && MoreHeists.CurrentSetup == 5 && stage == 3) {
             Function.Call(Hash.SET_PED_HELMET_PROP_INDEX, Game.Player.Character, 26);
             Function.Call(Hash.GIVE_PED_HELMET, Game.Player.Character, true, 512, -1);
             Function.Call(Hash.SET_PED_HELMET_PROP_INDEX, trevor, 24);
