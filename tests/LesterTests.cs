@@ -62,7 +62,8 @@ public class LesterTests
         {
             Play.Player.Model = (PedHash)Enum.Parse(typeof(PedHash), model);
             play.AtDesk();
-            Assert.Contains(shown, play.Shown());
+            play.Frames();
+            Assert.Single(play.Shown(), shown);
             play.Key(Keys.E);
             Assert.Equal(started == 0, play.Shown().Contains("notification: ~g~Daddy's Little Girl~w~\nPress [Enter] to accept."));
         }

@@ -133,6 +133,7 @@ public class MoreHeists : Script
 						else
 						{
 							UI.Notify("~r~An error occured:~w~\nYou need to be ~b~Michael~w~ to play this mod.");
+							NearLester = true;
 						}
 					}
 				}

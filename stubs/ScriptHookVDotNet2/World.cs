@@ -148,7 +148,7 @@ namespace GTA
 
         public static void Notify(string message)
         {
-            ScriptHost.Current.Drawn("notification: " + message);
+            ScriptHost.Current.Show("notification: " + message);
         }
 
         public static void ShowSubtitle(string message)
