@@ -62,6 +62,7 @@ public class LoadTests
 
     [Theory]
     [InlineData("enable_disable_hotkey=117\nenable_conversations_between_m_and_l=False\n", Keys.F6, false)]
+    [InlineData("enable_disable_hotkey=117\n", Keys.F6, true)]
     [InlineData("", Keys.F10, true)]
     public void AnOutdatedDataFileIsRebuiltKeepingTheProgress(string settings, Keys hotkey, bool conversations)
     {

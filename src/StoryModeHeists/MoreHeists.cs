@@ -575,7 +575,7 @@ public class MoreHeists : Script
 		if (settings.Read("Settings", "enable_disable_hotkey") != "")
 		{
 			en_di_hotkey = settings.Read("Settings", "enable_disable_hotkey");
-			conv = Convert.ToBoolean(settings.Read("Settings", "enable_conversations_between_m_and_l"));
+			conv = settings.Read("Settings", "enable_conversations_between_m_and_l") == "" || Convert.ToBoolean(settings.Read("Settings", "enable_conversations_between_m_and_l"));
 		}
 		
 		File.Delete("scripts/StoryModeHeistsData.ini");
