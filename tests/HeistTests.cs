@@ -100,12 +100,14 @@ public class HeistTests
         }
     }
 
-    // Setup 3 up to the Insurgent, with the Merryweather guards alerted by a shot guard.
+    // Setup 3 up to the Insurgent, with the Merryweather guards alerted by a shot guard, and not before.
     static void TakeTheInsurgent(Play play, int wanted = 2)
     {
         play.GoTo(DaddysLittleGirl_S3.ParkNearLoc);
-        play.Frames();
-        Assert.Contains("notification: You missed Lester's call: the meeting was a trap.", play.Shown());
+        play.Frames(2);
+        string[] shown = play.Shown();
+        Assert.Contains("notification: You missed Lester's call: the meeting was a trap.", shown);
+        Assert.DoesNotContain("subtitle: Get in the ~b~Insurgent~w~.", shown);
         DaddysLittleGirl_S3.ShootingGuys[0].Damage(1000, Play.Player);
         Game.Player.WantedLevel = wanted;
         play.Frames();
@@ -124,6 +126,20 @@ public class HeistTests
         Assert.Equal(5, DaddysLittleGirl_S3.stage);
     }
 
+    // The two-minute timer run out: sixteen reinforcements of this run's own.
+    static void TheReinforcementsArrive(Play play)
+    {
+        DaddysLittleGirl_S3.total = 1;
+        int seen = play.Host.Seen.Count;
+        var clock = Stopwatch.StartNew();
+        while (!play.Host.Seen.Skip(seen).Contains("notification: Merryweather reinforcements have arrived.") && clock.ElapsedMilliseconds < 5000)
+        {
+            play.Frames();
+        }
+        Assert.Equal(16, DaddysLittleGirl_S3.Reinforcements.Count);
+        Assert.All(DaddysLittleGirl_S3.Reinforcements, p => Assert.True(p.Exists()));
+    }
+
     static void DeliverTheInsurgent(Play play)
     {
         play.GoTo(DaddysLittleGirl_S3.FactoryLoc);
@@ -138,13 +154,7 @@ public class HeistTests
         {
             TakeTheInsurgent(play);
             Assert.Contains(play.Shown(), l => l.StartsWith("text: Time        0"));
-            DaddysLittleGirl_S3.total = 1;
-            var clock = Stopwatch.StartNew();
-            while (!play.Host.Seen.Contains("notification: Merryweather reinforcements have arrived.") && clock.ElapsedMilliseconds < 5000)
-            {
-                play.Frames();
-            }
-            Assert.Equal(16, DaddysLittleGirl_S3.Reinforcements.Count);
+            TheReinforcementsArrive(play);
             EscapeToTheFactory(play);
             DeliverTheInsurgent(play);
         }
@@ -164,12 +174,36 @@ public class HeistTests
     }
 
     [Fact]
+    public void Setup3IsPlayedAgainAfterACancelWithItsOwnGuardsAndReinforcements()
+    {
+        using (var play = Play.Continue(3))
+        {
+            TakeTheInsurgent(play);
+            TheReinforcementsArrive(play);
+            play.Key(Keys.Delete | Keys.Shift);
+            Assert.Contains("subtitle: The heist mission has been ~r~cancelled~w~.", play.Shown());
+            Game.Player.WantedLevel = 0;
+            play.GoTo(MoreHeists.Lester.Position);
+            play.Key(Keys.Return);
+            TakeTheInsurgent(play);
+            TheReinforcementsArrive(play);
+        }
+    }
+
+    // Setup 4 up to the farm, where the rednecks wait for the first shot.
+    static void ToTheFarm(Play play)
+    {
+        play.GoTo(DaddysLittleGirl_S4.ParkNearLoc);
+        play.Frames(2);
+        Assert.DoesNotContain(play.Shown(), l => l.Contains(" Hillbilly") && l.EndsWith("task: fight hated targets"));
+    }
+
+    [Fact]
     public void Setup4BuzzardIsPassedOnTheHelipad()
     {
         using (var play = Play.Continue(4))
         {
-            play.GoTo(DaddysLittleGirl_S4.ParkNearLoc);
-            play.Frames();
+            ToTheFarm(play);
             foreach (Ped redneck in DaddysLittleGirl_S4.Rednecks)
             {
                 redneck.Damage(1000, Play.Player);
@@ -187,6 +221,22 @@ public class HeistTests
             Assert.Contains("subtitle: Leave the area.", play.Shown());
             play.Leave(DaddysLittleGirl_S4.HelipadLoc);
             Passed(play, "Buzzard", 5);
+        }
+    }
+
+    [Fact]
+    public void Setup4IsPlayedAgainAfterACancelWithItsOwnRednecks()
+    {
+        using (var play = Play.Continue(4))
+        {
+            ToTheFarm(play);
+            DaddysLittleGirl_S4.Rednecks[0].Damage(1000, Play.Player);
+            play.Frames();
+            Assert.Contains(play.Shown(), l => l.EndsWith("task: fight hated targets"));
+            play.Key(Keys.Delete | Keys.Shift);
+            play.GoTo(MoreHeists.Lester.Position);
+            play.Key(Keys.Return);
+            ToTheFarm(play);
         }
     }
 
@@ -248,6 +298,22 @@ public class HeistTests
             Assert.Contains("native GIVE_PED_HELMET(ped #1 Michael, True, 512, -1)", play.Shown());
             FreeTheGirl(play);
             FlyToTheFather(play);
+        }
+    }
+
+    [Fact]
+    public void TheFinaleIsPlayedAgainAfterACancelAtTheDocks()
+    {
+        using (var play = Play.Continue(5))
+        {
+            ToTheDocks(play);
+            Play.Player.LeaveVehicle();
+            play.GoTo(new Vector3(59.6089f, -2633.157f, 6.038398f));
+            play.Key(Keys.Delete | Keys.Shift);
+            play.GoTo(MoreHeists.Lester.Position);
+            play.Key(Keys.Return);
+            ToTheDocks(play);
+            FreeTheGirl(play);
         }
     }
 

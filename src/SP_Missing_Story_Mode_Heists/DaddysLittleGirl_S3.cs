@@ -636,10 +636,12 @@ public class DaddysLittleGirl_S3 : Script
 		{
 			pedz.Delete();
 		}
+		ShootingGuys.Clear();
 		foreach (Ped npcr in Reinforcements)
 		{
 			npcr.Delete();
 		}
+		Reinforcements.Clear();
 		foreach (Vehicle veh in LabVehicles)
 		{
 			veh.Delete();
@@ -649,6 +651,7 @@ public class DaddysLittleGirl_S3 : Script
 		{
 			veh.Delete();
 		}
+		ReinforcementsVehicles.Clear();
 		if(ParkNearLocBlip != null && ParkNearLocBlip.Exists())
 		{
 			ParkNearLocBlip.Remove();
@@ -671,6 +674,7 @@ public class DaddysLittleGirl_S3 : Script
 		trevor.Delete();
 		_timer.Stop();
 		total		=	120;
+		hasBeenSpawned	=	false;
 		setup		=	new bool[7];
 	}
 }

@@ -308,6 +308,7 @@ public class DaddysLittleGirl_S1 : Script
         {
             ped.Delete();
         }
+        GangMembers.Clear();
 
         if (GangMemberLocBlip != null && GangMemberLocBlip.Exists())
         {

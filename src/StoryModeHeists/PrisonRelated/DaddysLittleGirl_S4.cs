@@ -460,6 +460,7 @@ public class DaddysLittleGirl_S4 : Script
         {
             rednecks.Delete();
         }
+        Rednecks.Clear();
         World.SetRelationshipBetweenGroups(Relationship.Neutral, relationgroup2, relationgroup);
         FranklinCar.Delete();
         franklin.Delete();

@@ -339,6 +339,7 @@ public class DaddysLittleGirl_S2 : Script
         {
             officer.Delete();
         }
+        SwatOfficers.Clear();
         if (crate != null && crate.Exists())
         {
             crate.Delete();

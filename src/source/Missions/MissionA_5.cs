@@ -628,17 +628,22 @@ public class DaddysLittleGirl_Finale : Script
 
         foreach(var item in GangVehicles)
             item.Delete();
+        GangVehicles.Clear();
         foreach(var item in OwnVehicles)
             item.Delete();
         OwnVehicles.Clear();
         foreach(var item in GangMembers)
             item.Delete();
+        GangMembers.Clear();
         foreach(var item in BodyguardVehicles)
             item.Delete();
+        BodyguardVehicles.Clear();
         foreach(var item in Bodyguards)
             item.Delete();
+        Bodyguards.Clear();
         foreach(var item in PossibleLocs)
             item.Remove();
+        PossibleLocs.Clear();
         if (crate != null && crate.Exists())
             crate.Delete();
         if (cage != null && cage.Exists())
