@@ -377,7 +377,7 @@ public class DaddysLittleGirl_S3 : Script
 
 				if(Game.Player.Character.IsSittingInVehicle() && LabVehicles[0].GetPedOnSeat(VehicleSeat.Driver) == Game.Player.Character)
 				{
-					if(franklin.IsInVehicle() && trevor.IsInVehicle())
+					if(franklin.IsInVehicle(LabVehicles[0]) && trevor.IsInVehicle(LabVehicles[0]))
 					{
 						if(Utils.DistanceBetween(Game.Player.Character, new Vector3(3420.245f, 3758.642f, 30.56065f)) < 20 && !setup[5])
 						{
@@ -440,7 +440,7 @@ public class DaddysLittleGirl_S3 : Script
 
 					if(Game.Player.Character.IsSittingInVehicle() && LabVehicles[0].GetPedOnSeat(VehicleSeat.Driver) == Game.Player.Character)
 					{
-						if(franklin.IsInVehicle() && trevor.IsInVehicle())
+						if(franklin.IsInVehicle(LabVehicles[0]) && trevor.IsInVehicle(LabVehicles[0]))
 						{
 							UI.ShowSubtitle(MoreHeists.locale.getLang("Setup_Mission_Global", "lose_the_cops"), 1000000);
 						}

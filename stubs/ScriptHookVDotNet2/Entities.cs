@@ -160,6 +160,7 @@ namespace GTA
         public bool IsOnFoot => vehicle == null;
 
         public bool IsInVehicle() => vehicle != null;
+        public bool IsInVehicle(Vehicle v) => vehicle != null && vehicle == v;
         public bool IsSittingInVehicle() => vehicle != null;
 
         // A ped in a vehicle is where the vehicle is; moving the ped takes it out first.

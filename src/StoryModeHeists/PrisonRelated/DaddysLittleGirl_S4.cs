@@ -287,7 +287,7 @@ public class DaddysLittleGirl_S4 : Script
                         }
                         if (Game.Player.Character.IsSittingInVehicle() && Vehicles[0].GetPedOnSeat(VehicleSeat.Driver) == Game.Player.Character && setup[5])
                         {
-                            if (franklin.IsInVehicle() && trevor.IsInVehicle())
+                            if (franklin.IsInVehicle(Vehicles[0]) && trevor.IsInVehicle(Vehicles[0]))
                             {
                                 if (Utils.DistanceBetween(Game.Player.Character, new Vector3(2408.268f, 3105.308f, 48.19858f)) < 200 && !setup[6])
                                 {
@@ -341,7 +341,7 @@ public class DaddysLittleGirl_S4 : Script
                         {
                             if (Game.Player.Character.IsSittingInVehicle() && Vehicles[0].GetPedOnSeat(VehicleSeat.Driver) == Game.Player.Character)
                             {
-                                if (franklin.IsInVehicle() && trevor.IsInVehicle())
+                                if (franklin.IsInVehicle(Vehicles[0]) && trevor.IsInVehicle(Vehicles[0]))
                                 {
                                     UI.ShowSubtitle(MoreHeists.locale.getLang("Setup_Mission_Global", "lose_the_cops"), 1000000);
                                 }

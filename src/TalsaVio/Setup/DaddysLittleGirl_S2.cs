@@ -207,7 +207,7 @@ public class DaddysLittleGirl_S2 : Script
                     {
                         if (Game.Player.Character.IsSittingInVehicle() && ConvoyCars[0].GetPedOnSeat(VehicleSeat.Driver) == Game.Player.Character)
                         {
-                            if (franklin.IsInVehicle() && trevor.IsInVehicle())
+                            if (franklin.IsInVehicle(ConvoyCars[0]) && trevor.IsInVehicle(ConvoyCars[0]))
                             {
                                 if (!setup[3])
                                 {
@@ -252,7 +252,7 @@ public class DaddysLittleGirl_S2 : Script
                         {
                             if (Game.Player.Character.IsSittingInVehicle() && ConvoyCars[0].GetPedOnSeat(VehicleSeat.Driver) == Game.Player.Character)
                             {
-                                if (franklin.IsInVehicle() && trevor.IsInVehicle())
+                                if (franklin.IsInVehicle(ConvoyCars[0]) && trevor.IsInVehicle(ConvoyCars[0]))
                                 {
                                     UI.ShowSubtitle(MoreHeists.locale.getLang("Setup_Mission_Global", "lose_the_cops"), 1000000);
                                 }

@@ -141,7 +141,7 @@ public class DaddysLittleGirl_Finale : Script
                             }
                         } else {
                             if (Game.Player.Character.IsSittingInVehicle() && OwnVehicles[0].GetPedOnSeat(VehicleSeat.Driver) == Game.Player.Character) {
-                                if (franklin.IsInVehicle() && trevor.IsInVehicle()) {
+                                if (franklin.IsInVehicle(OwnVehicles[0]) && trevor.IsInVehicle(OwnVehicles[0])) {
                                     if (!setup[2]) {
                                         GoToBlip.Remove();
                                         GoToBlip = Utils.SpawnBlip(new Vector3(123.8413f, -2593.596f, 6.030312f), BlipColor.Yellow, true);
@@ -396,7 +396,7 @@ public class DaddysLittleGirl_Finale : Script
 
                     if (!setup[7] && setup[6]) {
                         if (Game.Player.Character.IsSittingInVehicle() && OwnVehicles[0].GetPedOnSeat(VehicleSeat.Driver) == Game.Player.Character) {
-                            if (franklin.IsInVehicle() && trevor.IsInVehicle() && girl.IsInVehicle()) {
+                            if (franklin.IsInVehicle(OwnVehicles[0]) && trevor.IsInVehicle(OwnVehicles[0]) && girl.IsInVehicle(OwnVehicles[0])) {
                                 if (!inaVehicle) {
                                     UI.ShowSubtitle(MoreHeists.locale.getLang("Finale_Mission", "finale_mission_11"), 1000000);
                                     GoToBlip = Utils.SpawnBlip(new Vector3(-721.7401f, -1473.036f, 5.000523f), BlipColor.Yellow, true);
@@ -462,7 +462,7 @@ public class DaddysLittleGirl_Finale : Script
                             policeIgnore = false;
                         }
                         if (Game.Player.Character.IsSittingInVehicle() && OwnVehicles[1].GetPedOnSeat(VehicleSeat.Driver) == Game.Player.Character) {
-                            if (franklin.IsInVehicle() && trevor.IsInVehicle() && girl.IsInVehicle()) {
+                            if (franklin.IsInVehicle(OwnVehicles[1]) && trevor.IsInVehicle(OwnVehicles[1]) && girl.IsInVehicle(OwnVehicles[1])) {
                                 if (!inaVehicle) {
                                     UI.ShowSubtitle(MoreHeists.locale.getLang("Finale_Mission", "finale_mission_13"), 1000000);
                                     GoToBlip = Utils.SpawnBlip(new Vector3(1748.923f, 3263.783f, 41.28841f), BlipColor.Yellow, false);
