@@ -345,6 +345,7 @@ public class HeistTests
             play.Frames();
             Failed(play, "You died.", new Vector3(740.7856f, -981.6956f, 24.73232f));
             play.Frames();
+            Play.Seat(DaddysLittleGirl_S3.LabVehicles[0], Play.Player);
             DeliverTheInsurgent(play);
         }
     }

@@ -475,7 +475,7 @@ public class DaddysLittleGirl_S3 : Script
 					}
 
 					// Win
-					if(Utils.DistanceBetween(Game.Player.Character, FactoryLoc) < 2 && !setup[6])
+					if(World.GetDistance(LabVehicles[0].Position, FactoryLoc) < 2 && !setup[6])
 					{
 		
 						UI.ShowSubtitle(MoreHeists.locale.getLang("Setup_Mission_Global", "leave_the_area"), 1000000);

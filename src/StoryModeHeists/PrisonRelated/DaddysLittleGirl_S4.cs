@@ -389,7 +389,7 @@ public class DaddysLittleGirl_S4 : Script
                                     }
                                 }
                             }
-                            if (Utils.DistanceBetween(Game.Player.Character, HelipadLoc) < 10f && Vehicles[0].HeightAboveGround < 1f && !setup[7])
+                            if (World.GetDistance(Vehicles[0].Position, HelipadLoc) < 10f && Vehicles[0].HeightAboveGround < 1f && !setup[7])
                             {
                                 UI.ShowSubtitle(MoreHeists.locale.getLang("Setup_Mission_Global", "leave_the_area"), 1000000);
                                 HelipadLocBlip.Remove();

@@ -281,7 +281,7 @@ public class DaddysLittleGirl_S2 : Script
                             {
                                 Function.Call(Hash.DRAW_MARKER, 2, FactoryLoc.X, FactoryLoc.Y, FactoryLoc.Z, 0f, 0f, 0f, 180f, 0f, 0f, 0.5f, 0.5f, 0.5f, 204, 204, 1, 100, false, true, 1, false, false, false, false);
                             }
-                            if (Utils.DistanceBetween(Game.Player.Character, FactoryLoc) < 2f && !setup[4])
+                            if (World.GetDistance(ConvoyCars[0].Position, FactoryLoc) < 2f && !setup[4])
                             {
                                 UI.ShowSubtitle(MoreHeists.locale.getLang("Setup_Mission_Global", "leave_the_area"), 1000000);
                                 FactoryBlip.Remove();
