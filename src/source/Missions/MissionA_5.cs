@@ -585,7 +585,7 @@ public class DaddysLittleGirl_Finale : Script
                     setup[1] = true;
                 }
             }
-            if (setup[5] && Utils.DistanceBetween(Game.Player.Character, new Vector3(14.39966f, -2785.734f, 2.525951f)) < 4f) {
+            if (setup[5] && stage == 3 && Utils.DistanceBetween(Game.Player.Character, new Vector3(14.39966f, -2785.734f, 2.525951f)) < 4f) {
                 Function.Call(Hash.DO_SCREEN_FADE_OUT, 1000);
                 Script.Wait(1000);
                 girl = Utils.SpawnPed(808859815, new Vector3(11.39966f, -2782.734f, 2.525951f), 100.0247f, true);
@@ -603,10 +603,10 @@ public class DaddysLittleGirl_Finale : Script
 
                 stage = 4;
             }
-            if (e.KeyCode == Keys.NumPad2) {
-                trevor.Task.ClearAllImmediately();
-                franklin.Task.ClearAllImmediately();
-            }
+        }
+        if (e.KeyCode == Keys.NumPad2 && MoreHeists.InMission && !MoreHeists.IsDeadOrFailed && MoreHeists.CurrentSetup == 5) {
+            trevor.Task.ClearAllImmediately();
+            franklin.Task.ClearAllImmediately();
         }
         if (e.KeyCode == MoreHeists.HotKeys[2] && MoreHeists.InMission && !MoreHeists.IsDeadOrFailed && MoreHeists.CurrentSetup == 5 && stage == 3) {
             Function.Call(Hash.SET_PED_HELMET_PROP_INDEX, Game.Player.Character, 26);
