@@ -313,6 +313,10 @@ public class DaddysLittleGirl_S4 : Script
                                             if (hasBeenWanted)
                                             {
                                                 UI.ShowSubtitle(MoreHeists.locale.getLang("Setup_4_Mission", "setup_4_mission_6"), 1000000);
+                                                if (HelipadLocBlip != null && HelipadLocBlip.Exists())
+                                                {
+                                                    HelipadLocBlip.Remove();
+                                                }
                                                 HelipadLocBlip = Utils.SpawnBlip(HelipadLoc, BlipColor.Yellow, true);
                                                 hasBeenWanted = false;
                                             }
@@ -375,7 +379,7 @@ public class DaddysLittleGirl_S4 : Script
                                 Vehicle[] array2 = World.GetNearbyVehicles(HelipadLoc, 10f);
                                 foreach (Ped item in array)
                                 {
-                                    if (item != franklin && item != trevor)
+                                    if (item != franklin && item != trevor && item != Game.Player.Character)
                                     {
                                         item.Delete();
                                     }
