@@ -150,7 +150,7 @@ public class MoreHeists : Script
 				// Locks the door to Lester's house.
 				Function.Call(Hash.SET_STATE_OF_CLOSEST_DOOR_OF_TYPE, 1145337974, 1274.725f,-1720.712f,54.68078f, false, 0, false);
 			}
-			else if (DoorLocked == true)
+			else if (dis >= 100f && DoorLocked == true)
 			{
 				DoorLocked = false;
 			}
@@ -355,7 +355,7 @@ public class MoreHeists : Script
 			Load();
 		}
 		
-		if (File.Exists("scripts/StoryModeHeistsData.ini"))
+		if (File.Exists("scripts/StoryModeHeistsData.ini") && File.Exists("scripts/StoryModeHeistsLocale.ini"))
 		{
 			spawnLester();
 			spawnLesterCar();
@@ -372,7 +372,7 @@ public class MoreHeists : Script
 			Function.Call(Hash.REMOVE_IPL, "id2_14_post_no_int");
 			ModEnabled = true;
 		}
-		else
+		else if (!File.Exists("scripts/StoryModeHeistsData.ini"))
 		{
 			ModEnabled = false;
 			UI.ShowSubtitle("~r~Error: ~w~ The ~b~StoryModeHeistsData.ini~w~ file is missing!", 1000000);
@@ -483,6 +483,7 @@ public class MoreHeists : Script
 	{
 		if (File.Exists("scripts/StoryModeHeistsData.ini"))
 		{
+			HotKeys.Clear();
 			string enable_disable_conv = settings.Read("Settings", "enable_conversations_between_m_and_l");
 			string put_on_mask_hotkey = settings.Read("Settings", "put_on_mask_hotkey");
 			string no_longer_init = settings.Read("Savings", "crew_member_number_four");
