@@ -320,6 +320,12 @@ namespace GTA
         }
 
         public int Handle { get; }
+
+        public void Destroy()
+        {
+            World.Objects.Remove(Handle);
+            ScriptHost.Current.Show("- camera #" + Handle + " destroyed");
+        }
     }
 
     // Tasks are recorded, not carried out, except seating, which the game does at once.

@@ -313,6 +313,7 @@ public class Utils : Script
 
                 Wait(10000);
 
+                camera.Destroy();
                 camera = World.CreateCamera(new Vector3(1275.469f, -1710.698f, 54.77145f) + new Vector3(1.5f, -0.5f, 0.6f), new Vector3(-10.0f, 0.0f, 65.0f), 50.0f);
                 World.RenderingCamera = camera;
 
@@ -323,6 +324,7 @@ public class Utils : Script
                 GTA.Native.Function.Call(GTA.Native.Hash.SET_PLAYER_CONTROL, Game.Player, true, 0);
                 GTA.Native.Function.Call(GTA.Native.Hash.DISPLAY_RADAR, true);
                 World.RenderingCamera = null;
+                camera.Destroy();
 
                 MoreHeists.Lester.Heading = 125f;
                 MoreHeists.DoneTutorial = true;
