@@ -73,10 +73,10 @@ public class DaddysLittleGirl_Finale : Script
                     if (!setup[0]) {
                         Function.Call(Hash.SET_CLOCK_TIME, 23, 0, 0);
 
-                        FranklinCar = Utils.SpawnCar(736902334, new Vector3(1277.794f, -1735.354f, 52.18415f), 298.4238f);
+                        FranklinCar = Utils.SpawnCar(VehicleHash.Buffalo2, new Vector3(1277.794f, -1735.354f, 52.18415f), 298.4238f);
                         FranklinCar.PrimaryColor = VehicleColor.MetallicWhite;
 
-                        OwnVehicles.Add(Utils.SpawnCar(2071877360, new Vector3(709.5373f, -984.9258f, 24.11255f), 266.0569f));
+                        OwnVehicles.Add(Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(709.5373f, -984.9258f, 24.11255f), 266.0569f));
                         OwnVehicles[0].PrimaryColor = VehicleColor.MatteBlack;
                         OwnVehicles[0].SecondaryColor = VehicleColor.MatteBlack;
                         OwnVehicles[0].IsDriveable = false;
@@ -86,7 +86,7 @@ public class DaddysLittleGirl_Finale : Script
                         trevor = Utils.BodyguardSpawner(PedHash.Trevor, new Vector3(1280.116f, -1732.723f, 52.54506f), 7.441258f, true, WeaponHash.AssaultRifle, WeaponHash.APPistol);
                         Function.Call(Hash.REMOVE_PED_HELMET, trevor, false);
                         Function.Call(Hash.REMOVE_PED_HELMET, Game.Player.Character, false);
-                        paige = Utils.SpawnPed(-1715797768, new Vector3(702.2812f, -980.386f, 24.13484f), 231.884f, true);
+                        paige = Utils.SpawnPed(PedHash.Paige, new Vector3(702.2812f, -980.386f, 24.13484f), 231.884f, true);
                         paige.IsInvincible = true;
 
                         Function.Call(Hash.SET_PED_COMPONENT_VARIATION, paige, 0, 1, 0, 0);
@@ -187,44 +187,44 @@ public class DaddysLittleGirl_Finale : Script
                         OwnVehicles[0].FreezePosition = true;
                         OwnVehicles[0].IsDriveable = false;
 
-                        GangVehicles.Add(Utils.SpawnCar(142944341, new Vector3(11.64178f, -2650.498f, 6.005091f), 270.916f));
-                        GangVehicles.Add(Utils.SpawnCar(-2052737935, new Vector3(32.75452f, -2650.379f, 6.005087f), 268.558f));
-                        GangVehicles.Add(Utils.SpawnCar(-2052737935, new Vector3(59.37134f, -2637.658f, 6.028873f), 190.6517f));
-                        GangVehicles.Add(Utils.SpawnCar(-2052737935, new Vector3(70.78228f, -2636.637f, 6.030017f), 185.0639f));
-                        GangVehicles.Add(Utils.SpawnCar(142944341, new Vector3(-15.05737f, -2633.478f, 6.013497f), 97.57992f));
+                        GangVehicles.Add(Utils.SpawnCar(VehicleHash.Baller2, new Vector3(11.64178f, -2650.498f, 6.005091f), 270.916f));
+                        GangVehicles.Add(Utils.SpawnCar(VehicleHash.Mule3, new Vector3(32.75452f, -2650.379f, 6.005087f), 268.558f));
+                        GangVehicles.Add(Utils.SpawnCar(VehicleHash.Mule3, new Vector3(59.37134f, -2637.658f, 6.028873f), 190.6517f));
+                        GangVehicles.Add(Utils.SpawnCar(VehicleHash.Mule3, new Vector3(70.78228f, -2636.637f, 6.030017f), 185.0639f));
+                        GangVehicles.Add(Utils.SpawnCar(VehicleHash.Baller2, new Vector3(-15.05737f, -2633.478f, 6.013497f), 97.57992f));
 
-                        GangMembers.Add(Utils.SpawnPed(-198252413, new Vector3(64.44175f, -2627.719f, 6.156405f), 12.00578f));
-                        GangMembers.Add(Utils.SpawnPed(588969535, new Vector3(61.04647f, -2664.199f, 6.004653f), 114.3070f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(64.44175f, -2627.719f, 6.156405f), 12.00578f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaOrig01GMY, new Vector3(61.04647f, -2664.199f, 6.004653f), 114.3070f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 361513884, new Vector3(59.41299f, -2664.231f, 6.005158f), 258.7780f));
                         GangMembers.Add(Utils.SpawnPed(-1492432238, new Vector3(50.85744f, -2653.197f, 6.004597f), 316.5614f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(34.49693f, -2633.804f, 6.040325f), 230.7483f));
-                        GangMembers.Add(Utils.SpawnPed(-198252413, new Vector3(33.95293f, -2638.113f, 6.030239f), 215.4786f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(33.95293f, -2638.113f, 6.030239f), 215.4786f));
                         Script.Wait(100);
-                        GangMembers.Add(Utils.SpawnPed(-198252413, new Vector3(29.25644f, -2673.652f, 6.038184f), 306.0730f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(29.25644f, -2673.652f, 6.038184f), 306.0730f));
                         GangMembers.Add(Utils.SpawnPed(-1492432238, new Vector3(29.17406f, -2672.343f, 6.008996f), 206.6179f));
-                        GangMembers.Add(Utils.SpawnPed(-198252413, new Vector3(45.434f, -2683.863f, 6.032784f), 274.9743f));
-                        GangMembers.Add(Utils.SpawnPed(-198252413, new Vector3(47.80871f, -2705.245f, 6.00422f), 269.5599f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(45.434f, -2683.863f, 6.032784f), 274.9743f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(47.80871f, -2705.245f, 6.00422f), 269.5599f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 361513884, new Vector3(35.55107f, -2711.053f, 5.380418f), 180.1232f));
-                        GangMembers.Add(Utils.SpawnPed(588969535, new Vector3(21.1104f, -2718.809f, 6.006618f), 135.3995f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaOrig01GMY, new Vector3(21.1104f, -2718.809f, 6.006618f), 135.3995f));
                         Script.Wait(100);
                         GangMembers.Add(Utils.SpawnPed(-1492432238, new Vector3(13.33329f, -2698.342f, 6.020369f), 95.20272f));
-                        GangMembers.Add(Utils.SpawnPed(-198252413, new Vector3(12.18966f, -2698.064f, 6.008979f), 191.0275f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(12.18966f, -2698.064f, 6.008979f), 191.0275f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 361513884, new Vector3(14.11427f, -2666.271f, 6.008891f), 2.10716f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 361513884, new Vector3(-17.02863f, -2638.129f, 6.038378f), 43.9795f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(-12.32235f, -2634.249f, 6.022341f), 16.58536f));
-                        GangMembers.Add(Utils.SpawnPed(-198252413, new Vector3(3.24313f, -2692.608f, 6.004303f), 80.79667f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(3.24313f, -2692.608f, 6.004303f), 80.79667f));
                         Script.Wait(100);
-                        GangMembers.Add(Utils.SpawnPed(588969535, new Vector3(3.381691f, -2740.762f, 6.055209f), 184.2092f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaOrig01GMY, new Vector3(3.381691f, -2740.762f, 6.055209f), 184.2092f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(13.60122f, -2743.792f, 6.004619f), 112.8039f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 361513884, new Vector3(47.5793f, -2750.723f, 6.002876f), 289.1592f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(53.09944f, -2744.463f, 6.004654f), 346.9982f));
-                        GangMembers.Add(Utils.SpawnPed(-198252413, new Vector3(55.60863f, -2698.406f, 8.833225f), 273.9693f));
-                        GangMembers.Add(Utils.SpawnPed(588969535, new Vector3(66.17951f, -2689.414f, 6.00465f), 346.8116f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(55.60863f, -2698.406f, 8.833225f), 273.9693f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaOrig01GMY, new Vector3(66.17951f, -2689.414f, 6.00465f), 346.8116f));
                         Script.Wait(100);
                         GangMembers.Add(Utils.SpawnPed(-1492432238, new Vector3(67.47056f, -2689.511f, 6.00465f), 53.50508f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(16.18285f, -2769.812f, 2.525953f), 349.5471f));
-                        GangMembers.Add(Utils.SpawnPed(588969535, new Vector3(11.4205f, -2776.313f, 2.525952f), 339.6543f));
-                        GangMembers.Add(Utils.SpawnPed(-198252413, new Vector3(19.11841f, -2654.861f, 23.01822f), 10.54814f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaOrig01GMY, new Vector3(11.4205f, -2776.313f, 2.525952f), 339.6543f));
+                        GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(19.11841f, -2654.861f, 23.01822f), 10.54814f));
                         GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(49.32071f, -2654.103f, 22.89159f), 297.6801f));
 
                         Script.Wait(100);
@@ -237,10 +237,10 @@ public class DaddysLittleGirl_Finale : Script
                                     p.Weapons.Give(WeaponHash.AssaultRifle, 3000, true, true);
                                     break;
                                 case 2:
-                                    p.Weapons.Give((WeaponHash) 2017895192, 3000, true, true);
+                                    p.Weapons.Give(WeaponHash.SawnOffShotgun, 3000, true, true);
                                     break;
                                 case 3:
-                                    p.Weapons.Give((WeaponHash) 324215364, 3000, true, true);
+                                    p.Weapons.Give(WeaponHash.MicroSMG, 3000, true, true);
                                     break;
                                 default:
                                     p.Weapons.Give(WeaponHash.AssaultRifle, 3000, true, true);
@@ -251,8 +251,8 @@ public class DaddysLittleGirl_Finale : Script
                             p.Accuracy = 30;
                         }
 
-                        GangMembers[27].Weapons.Give((WeaponHash) 100416529, 1000, true, true);
-                        GangMembers[28].Weapons.Give((WeaponHash) 100416529, 1000, true, true);
+                        GangMembers[27].Weapons.Give(WeaponHash.SniperRifle, 1000, true, true);
+                        GangMembers[28].Weapons.Give(WeaponHash.SniperRifle, 1000, true, true);
 
                         Model cagemodel = new Model("prop_container_old1");
                         cagemodel.Request(250);
@@ -414,7 +414,7 @@ public class DaddysLittleGirl_Finale : Script
                                 if (Utils.DistanceBetween(Game.Player.Character, new Vector3(-721.7401f, -1473.036f, 5.000523f)) < 100f) {
                                     GoToBlip.Remove();
                                     UI.ShowSubtitle(MoreHeists.locale.getLang("Finale_Mission", "finale_mission_12"), 1000000);
-                                    OwnVehicles.Add(Utils.SpawnCar(788747387, new Vector3(-721.7401f, -1473.036f, 5.000523f), 266.0569f));
+                                    OwnVehicles.Add(Utils.SpawnCar(VehicleHash.Buzzard, new Vector3(-721.7401f, -1473.036f, 5.000523f), 266.0569f));
                                     OwnVehicles[1].AddBlip();
                                     OwnVehicles[1].CurrentBlip.Color = BlipColor.Blue;
                                     OwnVehicles[1].CurrentBlip.ShowRoute = false;
@@ -445,13 +445,13 @@ public class DaddysLittleGirl_Finale : Script
                 {
                     if (!setup[7]) {
                         UI.ShowSubtitle(MoreHeists.locale.getLang("Finale_Mission", "finale_mission_12"), 1000000);
-                        OwnVehicles.Add(Utils.SpawnCar(2071877360, new Vector3(-681.4532f, -1358.84f, 8.651544f), 94.1493f));
+                        OwnVehicles.Add(Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(-681.4532f, -1358.84f, 8.651544f), 94.1493f));
                         OwnVehicles[0].PrimaryColor = VehicleColor.MatteBlack;
                         OwnVehicles[0].SecondaryColor = VehicleColor.MatteBlack;
                         OwnVehicles[0].AddBlip();
                         OwnVehicles[0].CurrentBlip.Color = BlipColor.Blue;
 
-                        OwnVehicles.Add(Utils.SpawnCar(788747387, new Vector3(-721.7401f, -1473.036f, 5.000523f), 266.0569f));
+                        OwnVehicles.Add(Utils.SpawnCar(VehicleHash.Buzzard, new Vector3(-721.7401f, -1473.036f, 5.000523f), 266.0569f));
                         OwnVehicles[1].AddBlip();
                         OwnVehicles[1].CurrentBlip.Color = BlipColor.Blue;
                         setup[7] = true;
@@ -548,7 +548,7 @@ public class DaddysLittleGirl_Finale : Script
                     Function.Call(Hash.DO_SCREEN_FADE_OUT, 1000);
                     Script.Wait(1000);
 
-                    Game.Player.Character.Weapons.Give((WeaponHash) 1119849093, 5000, true, true);
+                    Game.Player.Character.Weapons.Give(WeaponHash.Minigun, 5000, true, true);
                     franklin.Weapons.Give(WeaponHash.AssaultShotgun, 2000, true, true);
                     trevor.Weapons.Give(WeaponHash.AssaultShotgun, 2000, true, true);
 

@@ -229,7 +229,7 @@ public class RespawnHandler : Script
                         DaddysLittleGirl_S3._timer.Enabled = false;
                         DaddysLittleGirl_S3.total = 120;
                         DaddysLittleGirl_S3.LabVehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(3596.73F, 3661.643F, 33.87176F), 75.35436F));
-                        DaddysLittleGirl_S3.LabVehicles.Add((Vehicle)Utils.SpawnCar(new Model(-82626025), new Vector3(3462.886F, 3695.703F, 32.72597F), 51.11189F));
+                        DaddysLittleGirl_S3.LabVehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Savage, new Vector3(3462.886F, 3695.703F, 32.72597F), 51.11189F));
                         DaddysLittleGirl_S3.LabVehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Mesa3, new Vector3(3549.704F, 3667.86F, 33.92676F), 349.6047F));
 
                         DaddysLittleGirl_S3.LabVehicles[0].PrimaryColor = VehicleColor.MatteBlack;

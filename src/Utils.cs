@@ -128,7 +128,7 @@ public class Utils : Script
 
     public static Ped SpawnPaige()
     {
-        Ped ped = Utils.SpawnPed(unchecked((PedHash)(-1715797768)), new Vector3(689.5459f, -996.7783f, 23.33323f), 296.2981f, true);
+        Ped ped = Utils.SpawnPed(PedHash.Paige, new Vector3(689.5459f, -996.7783f, 23.33323f), 296.2981f, true);
         ped.IsInvincible = true;
         Function.Call(Hash.SET_PED_COMPONENT_VARIATION, ped, 0, 1, 0, 0);
         Function.Call(Hash.SET_PED_COMPONENT_VARIATION, ped, 2, 1, 0, 0);

@@ -1,18 +1,15 @@
-// Stand-in for Script Hook V .NET (v2) and GTA V: the enums the mod names. Values are the stand-in's own,
-// except the models that the mod also spawns by number, which carry that number.
+// Stand-in for Script Hook V .NET (v2) and GTA V: the enums the mod names. Values are the stand-in's own.
 namespace GTA
 {
     public enum PedHash : uint
     {
         Michael = 1, Franklin, Trevor, Lester, BallaOrig01GMY, BallaEast01GMY, Swat01SMY, MerryWeatherCutscene,
-        Blackops01SMY, Blackops02SMY, Hillbilly01AMM, Hillbilly02AMM,
-        Paige = unchecked((uint)-1715797768),
+        Blackops01SMY, Blackops02SMY, Hillbilly01AMM, Hillbilly02AMM, Paige,
     }
 
     public enum VehicleHash : uint
     {
-        Baller2 = 1, Mule3, Riot, Insurgent, Mesa3, Rebel,
-        Insurgent2 = 2071877360, Buffalo2 = 736902334, Buzzard = 788747387, Savage = unchecked((uint)-82626025),
+        Baller2 = 1, Mule3, Riot, Insurgent, Mesa3, Rebel, Insurgent2, Buffalo2, Buzzard, Savage,
     }
 
     public enum WeaponHash : uint
