@@ -195,37 +195,37 @@ public class DaddysLittleGirl_Finale : Script
 
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(64.44175f, -2627.719f, 6.156405f), 12.00578f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaOrig01GMY, new Vector3(61.04647f, -2664.199f, 6.004653f), 114.3070f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 361513884, new Vector3(59.41299f, -2664.231f, 6.005158f), 258.7780f));
+                        GangMembers.Add(Utils.SpawnPed(361513884, new Vector3(59.41299f, -2664.231f, 6.005158f), 258.7780f));
                         GangMembers.Add(Utils.SpawnPed(-1492432238, new Vector3(50.85744f, -2653.197f, 6.004597f), 316.5614f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(34.49693f, -2633.804f, 6.040325f), 230.7483f));
+                        GangMembers.Add(Utils.SpawnPed(599294057, new Vector3(34.49693f, -2633.804f, 6.040325f), 230.7483f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(33.95293f, -2638.113f, 6.030239f), 215.4786f));
                         Script.Wait(100);
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(29.25644f, -2673.652f, 6.038184f), 306.0730f));
                         GangMembers.Add(Utils.SpawnPed(-1492432238, new Vector3(29.17406f, -2672.343f, 6.008996f), 206.6179f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(45.434f, -2683.863f, 6.032784f), 274.9743f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(47.80871f, -2705.245f, 6.00422f), 269.5599f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 361513884, new Vector3(35.55107f, -2711.053f, 5.380418f), 180.1232f));
+                        GangMembers.Add(Utils.SpawnPed(361513884, new Vector3(35.55107f, -2711.053f, 5.380418f), 180.1232f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaOrig01GMY, new Vector3(21.1104f, -2718.809f, 6.006618f), 135.3995f));
                         Script.Wait(100);
                         GangMembers.Add(Utils.SpawnPed(-1492432238, new Vector3(13.33329f, -2698.342f, 6.020369f), 95.20272f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(12.18966f, -2698.064f, 6.008979f), 191.0275f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 361513884, new Vector3(14.11427f, -2666.271f, 6.008891f), 2.10716f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 361513884, new Vector3(-17.02863f, -2638.129f, 6.038378f), 43.9795f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(-12.32235f, -2634.249f, 6.022341f), 16.58536f));
+                        GangMembers.Add(Utils.SpawnPed(361513884, new Vector3(14.11427f, -2666.271f, 6.008891f), 2.10716f));
+                        GangMembers.Add(Utils.SpawnPed(361513884, new Vector3(-17.02863f, -2638.129f, 6.038378f), 43.9795f));
+                        GangMembers.Add(Utils.SpawnPed(599294057, new Vector3(-12.32235f, -2634.249f, 6.022341f), 16.58536f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(3.24313f, -2692.608f, 6.004303f), 80.79667f));
                         Script.Wait(100);
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaOrig01GMY, new Vector3(3.381691f, -2740.762f, 6.055209f), 184.2092f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(13.60122f, -2743.792f, 6.004619f), 112.8039f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 361513884, new Vector3(47.5793f, -2750.723f, 6.002876f), 289.1592f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(53.09944f, -2744.463f, 6.004654f), 346.9982f));
+                        GangMembers.Add(Utils.SpawnPed(599294057, new Vector3(13.60122f, -2743.792f, 6.004619f), 112.8039f));
+                        GangMembers.Add(Utils.SpawnPed(361513884, new Vector3(47.5793f, -2750.723f, 6.002876f), 289.1592f));
+                        GangMembers.Add(Utils.SpawnPed(599294057, new Vector3(53.09944f, -2744.463f, 6.004654f), 346.9982f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(55.60863f, -2698.406f, 8.833225f), 273.9693f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaOrig01GMY, new Vector3(66.17951f, -2689.414f, 6.00465f), 346.8116f));
                         Script.Wait(100);
                         GangMembers.Add(Utils.SpawnPed(-1492432238, new Vector3(67.47056f, -2689.511f, 6.00465f), 53.50508f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(16.18285f, -2769.812f, 2.525953f), 349.5471f));
+                        GangMembers.Add(Utils.SpawnPed(599294057, new Vector3(16.18285f, -2769.812f, 2.525953f), 349.5471f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaOrig01GMY, new Vector3(11.4205f, -2776.313f, 2.525952f), 339.6543f));
                         GangMembers.Add(Utils.SpawnPed(PedHash.BallaEast01GMY, new Vector3(19.11841f, -2654.861f, 23.01822f), 10.54814f));
-                        GangMembers.Add(Utils.SpawnPed((PedHash)(int) 599294057, new Vector3(49.32071f, -2654.103f, 22.89159f), 297.6801f));
+                        GangMembers.Add(Utils.SpawnPed(599294057, new Vector3(49.32071f, -2654.103f, 22.89159f), 297.6801f));
 
                         Script.Wait(100);
 
@@ -246,7 +246,7 @@ public class DaddysLittleGirl_Finale : Script
                                     p.Weapons.Give(WeaponHash.AssaultRifle, 3000, true, true);
                                     break;
                             }
-                            Function.Call(unchecked((Hash)(-3987576718521648088L)), p, true);
+                            Function.Call(unchecked((Hash)0xC8A9481A01E63C28), p, true);
                             p.RelationshipGroup = relationgroup;
                             p.Accuracy = 30;
                         }
@@ -266,13 +266,13 @@ public class DaddysLittleGirl_Finale : Script
                         cagemodel.MarkAsNoLongerNeeded();
 
                         if (MoreHeists.EnableConversations) {
-                            UI.ShowSubtitle("Lester " + "#" + " radio " + "#" + " - '" + MoreHeists.locale.getLang("Finale_Mission", "finale_mission_line_1") + "'", 100000);
+                            UI.ShowSubtitle("Lester # radio # - '" + MoreHeists.locale.getLang("Finale_Mission", "finale_mission_line_1") + "'", 100000);
                             Script.Wait(3400);
-                            UI.ShowSubtitle("Lester " + "#" + " radio " + "#" + " - '" + MoreHeists.locale.getLang("Finale_Mission", "finale_mission_line_2_part_1"), 100000);
+                            UI.ShowSubtitle("Lester # radio # - '" + MoreHeists.locale.getLang("Finale_Mission", "finale_mission_line_2_part_1"), 100000);
                             Script.Wait(3800);
-                            UI.ShowSubtitle("Lester " + "#" + " radio " + "#" + " - " + MoreHeists.locale.getLang("Finale_Mission", "finale_mission_line_2_part_2") + "'", 100000);
+                            UI.ShowSubtitle("Lester # radio # - " + MoreHeists.locale.getLang("Finale_Mission", "finale_mission_line_2_part_2") + "'", 100000);
                             Script.Wait(3800);
-                            UI.ShowSubtitle("Lester " + "#" + " radio " + "#" + " - '" + MoreHeists.locale.getLang("Finale_Mission", "finale_mission_line_3") + "'", 100000);
+                            UI.ShowSubtitle("Lester # radio # - '" + MoreHeists.locale.getLang("Finale_Mission", "finale_mission_line_3") + "'", 100000);
                             Script.Wait(3800);
                         } else {
                             UI.Notify(MoreHeists.locale.getLang("Setup_Mission_Global", "missed_conversation"));
@@ -478,7 +478,7 @@ public class DaddysLittleGirl_Finale : Script
                                     Bodyguards.Add(Utils.SpawnPed(-245247470, new Vector3(1737.237f, 3273.815f, 41.13894f), 216.068f, true));
                                     Bodyguards.Add(Utils.SpawnPed(691061163, new Vector3(1732.706f, 3271.495f, 41.12248f), 263.4741f, true));
                                     Bodyguards.Add(Utils.SpawnPed(-245247470, new Vector3(1745.75f, 3277.852f, 41.09788f), 190.2038f, true));
-                                    Bodyguards.Add(Utils.SpawnPed((PedHash)(int) 2120901815, new Vector3(1739.089f, 3275.197f, 41.14183f), 225.9281f, true));
+                                    Bodyguards.Add(Utils.SpawnPed(2120901815, new Vector3(1739.089f, 3275.197f, 41.14183f), 225.9281f, true));
 
                                     inaVehicle = true;
                                 }

@@ -48,7 +48,7 @@ public class DaddysLittleGirl_S3 : Script
 	// Check player proximity and distance between player and locations etc..
 	private void onTick( object sender, EventArgs e )
 	{
-		if((!(MoreHeists.InMission)) || (MoreHeists.IsDeadOrFailed))
+		if(!MoreHeists.InMission || MoreHeists.IsDeadOrFailed)
 		{
 			return;
 		}
@@ -272,7 +272,7 @@ public class DaddysLittleGirl_S3 : Script
 							pedz.Weapons.Give(WeaponHash.CarbineRifle, 3000, true, true);
 						}
 						pedz.RelationshipGroup		=	relationgroup;
-						Function.Call(unchecked((Hash)(-3987576718521648088L)), pedz, true);
+						Function.Call(unchecked((Hash)0xC8A9481A01E63C28), pedz, true);
 						pedz.Accuracy				=	30;
 						counter++;
 					}
@@ -367,7 +367,7 @@ public class DaddysLittleGirl_S3 : Script
 							pedz.Weapons.Give(WeaponHash.CarbineRifle, 3000, true, true);
 						}
 						pedz.RelationshipGroup		=	relationgroup;
-						Function.Call(unchecked((Hash)(-3987576718521648088L)), pedz, true);
+						Function.Call(unchecked((Hash)0xC8A9481A01E63C28), pedz, true);
 						pedz.Task.FightAgainst(Game.Player.Character);
 						pedz.Accuracy				=	30;
 						counter++;

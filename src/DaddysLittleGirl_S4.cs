@@ -384,8 +384,7 @@ public class DaddysLittleGirl_S4 : Script
                                         item.Delete();
                                     }
                                 }
-                                Vehicle[] array3 = array2;
-                                foreach (Vehicle item2 in array3)
+                                foreach (Vehicle item2 in array2)
                                 {
                                     if (item2 != Vehicles[0])
                                     {

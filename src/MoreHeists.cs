@@ -179,7 +179,7 @@ public class MoreHeists : Script
 					Function.Call(Hash.DRAW_RECT, 0.5, 0.3, 1.0, 0.3, 0, 0, 0, 150);
 
 					new UIText("HEIST PASSED", new Point(sw, txtHeight - txtOffset),3.0f, Color.FromArgb(246, 199, 83),GTA.Font.Pricedown,true).Draw();
-					new UIText("Heist Setup - " + Utils.GetSetupTitle(StartedHeist, CurrentSetup).ToString(), new Point(sw, txtHeight1 - txtOffset),0.6f,Color.White,GTA.Font.ChaletLondon,true).Draw();
+					new UIText("Heist Setup - " + Utils.GetSetupTitle(StartedHeist, CurrentSetup), new Point(sw, txtHeight1 - txtOffset),0.6f,Color.White,GTA.Font.ChaletLondon,true).Draw();
 				}
 			}
 			
@@ -231,7 +231,7 @@ public class MoreHeists : Script
 	private void onKeyUp(object sender, KeyEventArgs e)
 	{
 		// Main enable/disable hotkey.
-		if (e.KeyCode == (Keys)(HotKeys[0]))
+		if (e.KeyCode == HotKeys[0])
 		{
 			if (ModEnabled == true)
 			{
@@ -313,7 +313,7 @@ public class MoreHeists : Script
 		// Creates a specified text file with the player position copied into it to build maps.
 		if (e.KeyCode == Keys.B)
 		{ 
-			string desktop = AppDomain.CurrentDomain.BaseDirectory.ToString();
+			string desktop = AppDomain.CurrentDomain.BaseDirectory;
 			
 			try
 			{
@@ -341,7 +341,7 @@ public class MoreHeists : Script
 	private void onKeyDown(object sender, KeyEventArgs e)
 	{
 		// Cancel mission.
-		if (e.KeyCode == (Keys)(HotKeys[1])  && e.Modifiers == Keys.Shift && InMission == true)
+		if (e.KeyCode == HotKeys[1]  && e.Modifiers == Keys.Shift && InMission == true)
 		{
 			MissionHandler.EndHeist();
 			UI.ShowSubtitle("The heist mission has been ~r~cancelled~w~.");

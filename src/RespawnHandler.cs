@@ -109,7 +109,7 @@ public class RespawnHandler : Script
 
                         DaddysLittleGirl_S2.ConvoyCars.Clear();
                         DaddysLittleGirl_S2.FranklinCar.Delete();
-                        DaddysLittleGirl_S2.ConvoyCars.Add((Vehicle)Utils.SpawnCar(VehicleHash.Riot, new Vector3(2089.885F, -874.6481F, 79.15127F), 281.2483F));
+                        DaddysLittleGirl_S2.ConvoyCars.Add(Utils.SpawnCar(VehicleHash.Riot, new Vector3(2089.885F, -874.6481F, 79.15127F), 281.2483F));
                         Function.Call(Hash.ATTACH_ENTITY_TO_ENTITY, DaddysLittleGirl_S2.crate, DaddysLittleGirl_S2.ConvoyCars[0], 0, 0.0f, -2.2f, 1.0f, 0.0f, 0.0f, -90.0f, false, false, false, false, 2, true);
                         Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, DaddysLittleGirl_S2.ConvoyCars[0], 2, false, true);
                         Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, DaddysLittleGirl_S2.ConvoyCars[0], 3, false, true);
@@ -143,7 +143,7 @@ public class RespawnHandler : Script
 
                         DaddysLittleGirl_S2.ConvoyCars.Clear();
                         DaddysLittleGirl_S2.FranklinCar.Delete();
-                        DaddysLittleGirl_S2.ConvoyCars.Add((Vehicle)Utils.SpawnCar(VehicleHash.Riot, new Vector3(744.7856F, -981.6956F, 24.73232F), 96.08937F));
+                        DaddysLittleGirl_S2.ConvoyCars.Add(Utils.SpawnCar(VehicleHash.Riot, new Vector3(744.7856F, -981.6956F, 24.73232F), 96.08937F));
                         Function.Call(Hash.ATTACH_ENTITY_TO_ENTITY, DaddysLittleGirl_S2.crate, DaddysLittleGirl_S2.ConvoyCars[0], 0, 0.0f, -2.2f, 1.0f, 0.0f, 0.0f, -90.0f, false, false, false, false, 2, true);
                         Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, DaddysLittleGirl_S2.ConvoyCars[0], 2, false, true);
                         Function.Call(Hash.SET_VEHICLE_DOOR_OPEN, DaddysLittleGirl_S2.ConvoyCars[0], 3, false, true);
@@ -228,9 +228,9 @@ public class RespawnHandler : Script
                         DaddysLittleGirl_S3._timer.Stop();
                         DaddysLittleGirl_S3._timer.Enabled = false;
                         DaddysLittleGirl_S3.total = 120;
-                        DaddysLittleGirl_S3.LabVehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(3596.73F, 3661.643F, 33.87176F), 75.35436F));
-                        DaddysLittleGirl_S3.LabVehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Savage, new Vector3(3462.886F, 3695.703F, 32.72597F), 51.11189F));
-                        DaddysLittleGirl_S3.LabVehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Mesa3, new Vector3(3549.704F, 3667.86F, 33.92676F), 349.6047F));
+                        DaddysLittleGirl_S3.LabVehicles.Add(Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(3596.73F, 3661.643F, 33.87176F), 75.35436F));
+                        DaddysLittleGirl_S3.LabVehicles.Add(Utils.SpawnCar(VehicleHash.Savage, new Vector3(3462.886F, 3695.703F, 32.72597F), 51.11189F));
+                        DaddysLittleGirl_S3.LabVehicles.Add(Utils.SpawnCar(VehicleHash.Mesa3, new Vector3(3549.704F, 3667.86F, 33.92676F), 349.6047F));
 
                         DaddysLittleGirl_S3.LabVehicles[0].PrimaryColor = VehicleColor.MatteBlack;
                         DaddysLittleGirl_S3.LabVehicles[0].SecondaryColor = VehicleColor.MatteGreen;
@@ -260,7 +260,7 @@ public class RespawnHandler : Script
                         }
                         DaddysLittleGirl_S3.LabVehicles.Clear();
 
-                        DaddysLittleGirl_S3.LabVehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(744.7856F, -981.6956F, 24.73232F), 96.08937F));
+                        DaddysLittleGirl_S3.LabVehicles.Add(Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(744.7856F, -981.6956F, 24.73232F), 96.08937F));
 
                         DaddysLittleGirl_S3.LabVehicles[0].PrimaryColor = VehicleColor.MatteBlack;
                         DaddysLittleGirl_S3.LabVehicles[0].SecondaryColor = VehicleColor.MatteGreen;
@@ -321,11 +321,11 @@ public class RespawnHandler : Script
                         {
                             p.Delete();
                         }
-                        DaddysLittleGirl_S4.Rednecks.Add((Ped)Utils.SpawnPed(PedHash.Hillbilly01AMM, new Vector3(2339.972F, 3136.663F, 48.20874F), 95.33556F, false));
-                        DaddysLittleGirl_S4.Rednecks.Add((Ped)Utils.SpawnPed(PedHash.Hillbilly01AMM, new Vector3(2328.526F, 3099.397F, 48.13195F), 101.8609F, false));
+                        DaddysLittleGirl_S4.Rednecks.Add(Utils.SpawnPed(PedHash.Hillbilly01AMM, new Vector3(2339.972F, 3136.663F, 48.20874F), 95.33556F, false));
+                        DaddysLittleGirl_S4.Rednecks.Add(Utils.SpawnPed(PedHash.Hillbilly01AMM, new Vector3(2328.526F, 3099.397F, 48.13195F), 101.8609F, false));
 
-                        DaddysLittleGirl_S4.Vehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Buzzard, new Vector3(2408.268F, 3105.308F, 48.19858F), 237.2104F));
-                        DaddysLittleGirl_S4.Vehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2327.929F, 3103.003F, 48.1578F), 344.9283F));
+                        DaddysLittleGirl_S4.Vehicles.Add(Utils.SpawnCar(VehicleHash.Buzzard, new Vector3(2408.268F, 3105.308F, 48.19858F), 237.2104F));
+                        DaddysLittleGirl_S4.Vehicles.Add(Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2327.929F, 3103.003F, 48.1578F), 344.9283F));
 
                         World.SetRelationshipBetweenGroups(Relationship.Neutral, DaddysLittleGirl_S4.relationgroup2, DaddysLittleGirl_S4.relationgroup);
                         DaddysLittleGirl_S4.setup = new Boolean[] { true, false, false, false, false, false, false, false };
@@ -356,12 +356,12 @@ public class RespawnHandler : Script
                         {
                             p.Delete();
                         }
-                        DaddysLittleGirl_S4.Vehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Buzzard, new Vector3(2408.268F, 3105.308F, 48.19858F), 237.2104F));
-                        DaddysLittleGirl_S4.Vehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2392.651F, 3115.961F, 48.15177F), 308.0641F));
-                        DaddysLittleGirl_S4.Vehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2410.42F, 3097.497F, 48.15289F), 237.5529F));
-                        DaddysLittleGirl_S4.Vehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2383.342F, 3144.178F, 47.28467F), 54.55754F));
-                        DaddysLittleGirl_S4.Vehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2329.264F, 3145.714F, 48.15592F), 33.33453F));
-                        DaddysLittleGirl_S4.Vehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2319.294F, 3139.348F, 48.19287F), 119.107F));
+                        DaddysLittleGirl_S4.Vehicles.Add(Utils.SpawnCar(VehicleHash.Buzzard, new Vector3(2408.268F, 3105.308F, 48.19858F), 237.2104F));
+                        DaddysLittleGirl_S4.Vehicles.Add(Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2392.651F, 3115.961F, 48.15177F), 308.0641F));
+                        DaddysLittleGirl_S4.Vehicles.Add(Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2410.42F, 3097.497F, 48.15289F), 237.5529F));
+                        DaddysLittleGirl_S4.Vehicles.Add(Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2383.342F, 3144.178F, 47.28467F), 54.55754F));
+                        DaddysLittleGirl_S4.Vehicles.Add(Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2329.264F, 3145.714F, 48.15592F), 33.33453F));
+                        DaddysLittleGirl_S4.Vehicles.Add(Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2319.294F, 3139.348F, 48.19287F), 119.107F));
 
                         DaddysLittleGirl_S4.setup = new Boolean[] { true, true, true, true, false, false, false, false };
                         DaddysLittleGirl_S4.stage = 4;
@@ -414,7 +414,7 @@ public class RespawnHandler : Script
                             DaddysLittleGirl_Finale.OwnVehicles[0].Delete();
                         }
                         DaddysLittleGirl_Finale.OwnVehicles.Clear();
-                        DaddysLittleGirl_Finale.OwnVehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(709.5373F, -984.9258F, 24.11255F), 266.0569F));
+                        DaddysLittleGirl_Finale.OwnVehicles.Add(Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(709.5373F, -984.9258F, 24.11255F), 266.0569F));
                         DaddysLittleGirl_Finale.OwnVehicles[0].PrimaryColor = VehicleColor.MatteBlack;
                         DaddysLittleGirl_Finale.OwnVehicles[0].SecondaryColor = VehicleColor.MatteBlack;
                         DaddysLittleGirl_Finale.OwnVehicles[0].IsDriveable = false;
@@ -476,7 +476,7 @@ public class RespawnHandler : Script
                         }
                         DaddysLittleGirl_Finale.PossibleLocs.Clear();
 
-                        DaddysLittleGirl_Finale.OwnVehicles.Add((Vehicle)Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(164.1618F, -2557.789F, 6.004595F), 92.75568F));
+                        DaddysLittleGirl_Finale.OwnVehicles.Add(Utils.SpawnCar(VehicleHash.Insurgent2, new Vector3(164.1618F, -2557.789F, 6.004595F), 92.75568F));
                         DaddysLittleGirl_Finale.OwnVehicles[0].PrimaryColor = VehicleColor.MatteBlack;
                         DaddysLittleGirl_Finale.OwnVehicles[0].SecondaryColor = VehicleColor.MatteBlack;
                         DaddysLittleGirl_Finale.OwnVehicles[0].AddBlip();

@@ -68,9 +68,8 @@ public class Utils : Script
     public static float DistanceBetween(Ped player, Vector3 location)
     {
         Vector3 playerpos = Function.Call<Vector3>(Hash.GET_ENTITY_COORDS, player, true);
-        Vector3 areapos = location;
 
-        return World.GetDistance(playerpos, areapos);
+        return World.GetDistance(playerpos, location);
     }
 
     public static float DistanceBetween(Ped player, Ped guy)
@@ -212,7 +211,7 @@ public class Utils : Script
         //Guard blip
         guard_ped.AddBlip();
         guard_ped.CurrentBlip.Color = BlipColor.Blue;
-        guard_ped.CurrentBlip.Scale = (float)0.7;
+        guard_ped.CurrentBlip.Scale = 0.7f;
 
         //Guard group
         Function.Call(Hash.SET_PED_AS_GROUP_MEMBER, guard_ped.Handle, iPlayerGroup);
