@@ -29,13 +29,13 @@ public class DaddysLittleGirl_Finale : Script
 
     public static bool policeIgnore = false;
     public static int relationgroup = World.AddRelationshipGroup("GangMembers");
-    public static int relationgroup2 = Game.Player.Character.RelationshipGroup;
+    public static int playerRelationgroup = Game.Player.Character.RelationshipGroup;
 
     public DaddysLittleGirl_Finale() {
         Tick += onTick;
         KeyUp += onKeyUp;
         World.SetRelationshipBetweenGroups(Relationship.Respect, relationgroup, relationgroup);
-        World.SetRelationshipBetweenGroups(Relationship.Companion, relationgroup2, relationgroup2);
+        World.SetRelationshipBetweenGroups(Relationship.Companion, playerRelationgroup, playerRelationgroup);
     }
 
     private void onTick(object sender, EventArgs e) {
@@ -229,10 +229,10 @@ public class DaddysLittleGirl_Finale : Script
 
                         Script.Wait(100);
 
-                        Random gang = new Random();
+                        Random random = new Random();
 
                         foreach(Ped p in GangMembers) {
-                            switch (gang.Next(0, 4)) {
+                            switch (random.Next(0, 4)) {
                                 case 1:
                                     p.Weapons.Give(WeaponHash.AssaultRifle, 3000, true, true);
                                     break;
@@ -316,7 +316,7 @@ public class DaddysLittleGirl_Finale : Script
                                 }
                             }
 
-                            World.SetRelationshipBetweenGroups(Relationship.Hate, relationgroup2, relationgroup);
+                            World.SetRelationshipBetweenGroups(Relationship.Hate, playerRelationgroup, relationgroup);
 
                             setup[4] = true;
                         } else if (Utils.DistanceBetween(Game.Player.Character, new Vector3(59.6089f, -2633.157f, 6.038398f)) < 100f && Game.Player.Character.IsShooting) {
@@ -338,7 +338,7 @@ public class DaddysLittleGirl_Finale : Script
                                 }
                             }
 
-                            World.SetRelationshipBetweenGroups(Relationship.Hate, relationgroup2, relationgroup);
+                            World.SetRelationshipBetweenGroups(Relationship.Hate, playerRelationgroup, relationgroup);
 
                             setup[4] = true;
                         }
@@ -592,7 +592,7 @@ public class DaddysLittleGirl_Finale : Script
                 girl.CanBeTargetted = false;
                 girl.IsInvincible = true;
                 Function.Call(Hash.APPLY_PED_DAMAGE_PACK, girl, "BigHitByVehicle", 0, 1);
-                girl.RelationshipGroup = relationgroup2;
+                girl.RelationshipGroup = playerRelationgroup;
 
                 int group = Function.Call < int > (Hash.GET_PLAYER_GROUP, Game.Player.Handle);
                 Function.Call(Hash.SET_PED_AS_GROUP_MEMBER, girl.Handle, group);
@@ -655,7 +655,7 @@ public class DaddysLittleGirl_Finale : Script
         if (GoToBlip != null && GoToBlip.Exists())
             GoToBlip.Remove();
 
-        World.SetRelationshipBetweenGroups(Relationship.Neutral, relationgroup2, relationgroup);
+        World.SetRelationshipBetweenGroups(Relationship.Neutral, playerRelationgroup, relationgroup);
 
         Function.Call(Hash.REMOVE_PED_HELMET, Game.Player.Character, true);
         Function.Call(Hash.SET_PED_DEFAULT_COMPONENT_VARIATION, Game.Player.Character);

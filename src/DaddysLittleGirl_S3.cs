@@ -30,7 +30,7 @@ public class DaddysLittleGirl_S3 : Script
 	public static bool[]			setup;
 	public static bool				hasBeenWanted		=	false;
 	public static int relationgroup	= World.AddRelationshipGroup("MerryWeather");
-	public static int relationgroup2 = Game.Player.Character.RelationshipGroup;
+	public static int playerRelationgroup = Game.Player.Character.RelationshipGroup;
 	public static System.Timers.Timer _timer = new System.Timers.Timer(1000);
 	public static int total			= 120;
 	public static bool hasBeenSpawned = false;
@@ -40,9 +40,9 @@ public class DaddysLittleGirl_S3 : Script
 	{
 		Tick				+=	onTick;
 		KeyUp				+=	onKeyUp;
-		_timer.Elapsed		+=	new ElapsedEventHandler(onTick2);
+		_timer.Elapsed		+=	new ElapsedEventHandler(onTimerElapsed);
 		World.SetRelationshipBetweenGroups(Relationship.Respect, relationgroup, relationgroup);
-		World.SetRelationshipBetweenGroups(Relationship.Companion, relationgroup2, relationgroup2);
+		World.SetRelationshipBetweenGroups(Relationship.Companion, playerRelationgroup, playerRelationgroup);
 	}
 
 	// Check player proximity and distance between player and locations etc..
@@ -296,7 +296,7 @@ public class DaddysLittleGirl_S3 : Script
 							}
 						}
 
-						World.SetRelationshipBetweenGroups(Relationship.Hate, relationgroup2, relationgroup);
+						World.SetRelationshipBetweenGroups(Relationship.Hate, playerRelationgroup, relationgroup);
 						_timer.Start();
 						_timer.Enabled							=	true;
 
@@ -512,7 +512,7 @@ public class DaddysLittleGirl_S3 : Script
 	}
 
 	// Timer
-	private void onTick2(object sender, EventArgs e)
+	private void onTimerElapsed(object sender, EventArgs e)
 	{
 		total--;
 		if(total == 0)
@@ -637,9 +637,9 @@ public class DaddysLittleGirl_S3 : Script
 			pedz.Delete();
 		}
 		ShootingGuys.Clear();
-		foreach (Ped npcr in Reinforcements)
+		foreach (Ped npc in Reinforcements)
 		{
-			npcr.Delete();
+			npc.Delete();
 		}
 		Reinforcements.Clear();
 		foreach (Vehicle veh in LabVehicles)
@@ -668,7 +668,7 @@ public class DaddysLittleGirl_S3 : Script
 		{
 			Function.Call(Hash.SET_PED_COMPONENT_VARIATION, Game.Player.Character, 8, 0, 0, 0);
 		}
-		World.SetRelationshipBetweenGroups(Relationship.Neutral, relationgroup2, relationgroup);
+		World.SetRelationshipBetweenGroups(Relationship.Neutral, playerRelationgroup, relationgroup);
 		FranklinCar.Delete();
 		franklin.Delete();
 		trevor.Delete();

@@ -36,14 +36,14 @@ public class DaddysLittleGirl_S4 : Script
 
     public static int relationgroup = World.AddRelationshipGroup("Rednecks");
 
-    public static int relationgroup2 = Game.Player.Character.RelationshipGroup;
+    public static int playerRelationgroup = Game.Player.Character.RelationshipGroup;
 
     public DaddysLittleGirl_S4()
     {
         Tick += onTick;
         KeyUp += onKeyUp;
         World.SetRelationshipBetweenGroups(Relationship.Respect, relationgroup, relationgroup);
-        World.SetRelationshipBetweenGroups(Relationship.Companion, relationgroup2, relationgroup2);
+        World.SetRelationshipBetweenGroups(Relationship.Companion, playerRelationgroup, playerRelationgroup);
     }
 
     void onTick(Object sender, EventArgs e)
@@ -68,7 +68,7 @@ public class DaddysLittleGirl_S4 : Script
                     }
                     if (Game.Player.Character.IsDead)
                     {
-                        foreach (Ped rednecks in Rednecks) { rednecks.Delete(); }
+                        foreach (Ped redneck in Rednecks) { redneck.Delete(); }
                         RespawnHandler.PreventDeath();
                         RespawnHandler.Heist1(MoreHeists.CurrentSetup, stage, MoreHeists.locale.getLang("Setup_Mission_Global", "you_died"), true);
                     }
@@ -119,11 +119,11 @@ public class DaddysLittleGirl_S4 : Script
                             {
                                 Rednecks.Add(Utils.SpawnPed(PedHash.Hillbilly01AMM, new Vector3(2339.972f, 3136.663f, 48.20874f), 95.33556f, false));
                                 Rednecks.Add(Utils.SpawnPed(PedHash.Hillbilly01AMM, new Vector3(2328.526f, 3099.397f, 48.13195f), 101.8609f, false));
-                                foreach (Ped rednecks in Rednecks)
+                                foreach (Ped redneck in Rednecks)
                                 {
-                                    rednecks.Weapons.Give(WeaponHash.AssaultRifle, 3000, true, true);
-                                    rednecks.RelationshipGroup = relationgroup;
-                                    Function.Call(unchecked((Hash)0xC8A9481A01E63C28), rednecks, true);
+                                    redneck.Weapons.Give(WeaponHash.AssaultRifle, 3000, true, true);
+                                    redneck.RelationshipGroup = relationgroup;
+                                    Function.Call(unchecked((Hash)0xC8A9481A01E63C28), redneck, true);
                                 }
                                 Vehicles.Add(Utils.SpawnCar(VehicleHash.Buzzard, new Vector3(2408.268f, 3105.308f, 48.19858f), 237.2104f));
                                 Vehicles.Add(Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2327.929f, 3103.003f, 48.1578f), 344.9283f));
@@ -192,20 +192,20 @@ public class DaddysLittleGirl_S4 : Script
                             Rednecks.Add(Utils.SpawnPed(PedHash.Hillbilly02AMM, new Vector3(2416.202f, 3083.104f, 49.65531f), 58.94764f, false));
 
                             Random random = new Random();
-                            foreach (Ped rednecks in Rednecks)
+                            foreach (Ped redneck in Rednecks)
                             {
-                                rednecks.Weapons.RemoveAll();
+                                redneck.Weapons.RemoveAll();
                                 switch (random.Next(1, 4))
                                 {
-                                    case 1: rednecks.Weapons.Give(WeaponHash.AssaultRifle, 3000, true, true); break;
-                                    case 2: rednecks.Weapons.Give(WeaponHash.SawnOffShotgun, 3000, true, true); break;
-                                    case 3: rednecks.Weapons.Give(WeaponHash.MicroSMG, 3000, true, true); break;
+                                    case 1: redneck.Weapons.Give(WeaponHash.AssaultRifle, 3000, true, true); break;
+                                    case 2: redneck.Weapons.Give(WeaponHash.SawnOffShotgun, 3000, true, true); break;
+                                    case 3: redneck.Weapons.Give(WeaponHash.MicroSMG, 3000, true, true); break;
                                     default:
-                                        rednecks.Weapons.Give(WeaponHash.AssaultRifle, 3000, true, true); break;
+                                        redneck.Weapons.Give(WeaponHash.AssaultRifle, 3000, true, true); break;
                                 }
-                                Function.Call(unchecked((Hash)0xC8A9481A01E63C28), rednecks, true);
-                                rednecks.RelationshipGroup = relationgroup;
-                                rednecks.Accuracy = 30;
+                                Function.Call(unchecked((Hash)0xC8A9481A01E63C28), redneck, true);
+                                redneck.RelationshipGroup = relationgroup;
+                                redneck.Accuracy = 30;
                             }
                             stage = 3;
                         }
@@ -214,18 +214,18 @@ public class DaddysLittleGirl_S4 : Script
                     {
                         if (!setup[4])
                         {
-                            foreach (Ped rednecks in Rednecks)
+                            foreach (Ped redneck in Rednecks)
                             {
-                                if (rednecks.IsInjured)
+                                if (redneck.IsInjured)
                                 {
-                                    if (rednecks.HasBeenDamagedBy(Game.Player.Character) || (Game.Player.Character.IsShooting && Utils.DistanceBetween(Game.Player.Character, rednecks) < 50f))
+                                    if (redneck.HasBeenDamagedBy(Game.Player.Character) || (Game.Player.Character.IsShooting && Utils.DistanceBetween(Game.Player.Character, redneck) < 50f))
                                     {
-                                        foreach (Ped rednecks2 in Rednecks)
+                                        foreach (Ped alerted in Rednecks)
                                         {
-                                            rednecks2.Task.FightAgainstHatedTargets(50000);
-                                            if (rednecks2.IsAlive) { rednecks2.AddBlip(); rednecks2.CurrentBlip.Scale = 0.7f; }
+                                            alerted.Task.FightAgainstHatedTargets(50000);
+                                            if (alerted.IsAlive) { alerted.AddBlip(); alerted.CurrentBlip.Scale = 0.7f; }
                                         }
-                                        World.SetRelationshipBetweenGroups(Relationship.Hate, relationgroup2, relationgroup);
+                                        World.SetRelationshipBetweenGroups(Relationship.Hate, playerRelationgroup, relationgroup);
                                         setup[4] = true;
                                         break;
                                     }
@@ -238,12 +238,12 @@ public class DaddysLittleGirl_S4 : Script
                             {
                                 Game.Player.WantedLevel = 0;
                             }
-                            var alive = true;
-                            foreach (Ped rednecks in Rednecks)
+                            var allDead = true;
+                            foreach (Ped redneck in Rednecks)
                             {
-                                if (rednecks.IsAlive) { alive = false; }
+                                if (redneck.IsAlive) { allDead = false; }
                             }
-                            if (alive)
+                            if (allDead)
                             {
                                 Vehicles[0].AddBlip();
                                 Vehicles[0].CurrentBlip.Color = BlipColor.Blue;
@@ -263,9 +263,9 @@ public class DaddysLittleGirl_S4 : Script
                                 stage = 4;
                             }
                         }
-                        foreach (Ped rednecks in Rednecks)
+                        foreach (Ped redneck in Rednecks)
                         {
-                            if (rednecks.IsDead && rednecks.CurrentBlip != null && rednecks.CurrentBlip.Exists()) { rednecks.CurrentBlip.Remove(); }
+                            if (redneck.IsDead && redneck.CurrentBlip != null && redneck.CurrentBlip.Exists()) { redneck.CurrentBlip.Remove(); }
                         }
                     }
                     else if (stage == 4)
@@ -291,9 +291,9 @@ public class DaddysLittleGirl_S4 : Script
                             {
                                 if (Utils.DistanceBetween(Game.Player.Character, new Vector3(2408.268f, 3105.308f, 48.19858f)) < 200 && !setup[6])
                                 {
-                                    foreach (Ped rednecks in Rednecks)
+                                    foreach (Ped redneck in Rednecks)
                                     {
-                                        if (rednecks.CurrentBlip != null && rednecks.CurrentBlip.Exists()) { rednecks.CurrentBlip.Remove(); }
+                                        if (redneck.CurrentBlip != null && redneck.CurrentBlip.Exists()) { redneck.CurrentBlip.Remove(); }
                                     }
                                     setup[6] = true;
                                 }
@@ -375,20 +375,20 @@ public class DaddysLittleGirl_S4 : Script
                             if (Utils.DistanceBetween(Game.Player.Character, HelipadLoc) < 100f && !setup[7])
                             {
                                 Function.Call(Hash.DRAW_MARKER, 2, HelipadLoc.X, HelipadLoc.Y, HelipadLoc.Z, 0.0f, 0.0f, 0.0f, 180.0f, 0.0f, 0.0f, 0.5f, 0.5f, 0.5f, 204, 204, 1, 100, false, true, 1, false, false, false, false);
-                                Ped[] array = World.GetNearbyPeds(HelipadLoc, 25f);
-                                Vehicle[] array2 = World.GetNearbyVehicles(HelipadLoc, 10f);
-                                foreach (Ped item in array)
+                                Ped[] nearbyPeds = World.GetNearbyPeds(HelipadLoc, 25f);
+                                Vehicle[] nearbyVehicles = World.GetNearbyVehicles(HelipadLoc, 10f);
+                                foreach (Ped ped in nearbyPeds)
                                 {
-                                    if (item != franklin && item != trevor && item != Game.Player.Character)
+                                    if (ped != franklin && ped != trevor && ped != Game.Player.Character)
                                     {
-                                        item.Delete();
+                                        ped.Delete();
                                     }
                                 }
-                                foreach (Vehicle item2 in array2)
+                                foreach (Vehicle vehicle in nearbyVehicles)
                                 {
-                                    if (item2 != Vehicles[0])
+                                    if (vehicle != Vehicles[0])
                                     {
-                                        item2.Delete();
+                                        vehicle.Delete();
                                     }
                                 }
                             }
@@ -442,9 +442,9 @@ public class DaddysLittleGirl_S4 : Script
     {
         Game.MissionFlag = false;
         MoreHeists.InMission = false;
-        foreach (Vehicle vehicles in Vehicles)
+        foreach (Vehicle vehicle in Vehicles)
         {
-            vehicles.Delete();
+            vehicle.Delete();
         }
         Vehicles.Clear();
         if (ParkNearLocBlip != null && ParkNearLocBlip.Exists())
@@ -459,12 +459,12 @@ public class DaddysLittleGirl_S4 : Script
         {
             Function.Call(Hash.SET_PED_COMPONENT_VARIATION, Game.Player.Character, 8, 0, 0, 0);
         }
-        foreach (Ped rednecks in Rednecks)
+        foreach (Ped redneck in Rednecks)
         {
-            rednecks.Delete();
+            redneck.Delete();
         }
         Rednecks.Clear();
-        World.SetRelationshipBetweenGroups(Relationship.Neutral, relationgroup2, relationgroup);
+        World.SetRelationshipBetweenGroups(Relationship.Neutral, playerRelationgroup, relationgroup);
         FranklinCar.Delete();
         franklin.Delete();
         trevor.Delete();

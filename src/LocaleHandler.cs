@@ -9,27 +9,27 @@ public class LocaleHandler : Script
 {
     public IniHandler.IniFile locale;
 
-    public string getLang(string section, string str)
+    public string getLang(string section, string key)
     {
-        string result = locale.Read(section, str);
+        string result = locale.Read(section, key);
 
         if (!string.IsNullOrEmpty(result))
         {
            return result;
         }
 
-        return "Locale error: Could not find '"+ section +"' => '"+ str +"'";
+        return "Locale error: Could not find '"+ section +"' => '"+ key +"'";
     }
 
-    public string getLang(string section, string str, string arg)
+    public string getLang(string section, string key, string arg)
     {
-        string result = locale.Read(section, str);
+        string result = locale.Read(section, key);
 
         if (!string.IsNullOrEmpty(result))
         {
             return result.Replace("%a",arg);
         }
 
-        return "Locale error: Could not find '" + section + "' => '" + str + "'";
+        return "Locale error: Could not find '" + section + "' => '" + key + "'";
     }
 }

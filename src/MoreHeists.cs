@@ -313,13 +313,13 @@ public class MoreHeists : Script
 		// Creates a specified text file with the player position copied into it to build maps.
 		if (e.KeyCode == Keys.B)
 		{ 
-			string desktop = AppDomain.CurrentDomain.BaseDirectory;
+			string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
 			
 			try
 			{
 				String text = Game.GetUserInput("Enter Details", 200);
 				
-				System.IO.StreamWriter writer = new System.IO.StreamWriter(desktop + "/CoordReport.txt", true);
+				System.IO.StreamWriter writer = new System.IO.StreamWriter(baseDirectory + "/CoordReport.txt", true);
 				string myCoordinateString = "new Vector3(" + Game.Player.Character.Position.X + "f, " + Game.Player.Character.Position.Y + "f, " + Game.Player.Character.Position.Z + "f) Heading = " +Game.Player.Character.Heading + "f";
 				writer.WriteLine();
 				writer.WriteLine(text);
@@ -605,9 +605,9 @@ public class MoreHeists : Script
 	/* 
 	* Cleans-up the mod.
 	*/
-	protected override void Dispose(bool A_0)
+	protected override void Dispose(bool disposing)
 	{
-		if (A_0 == true && ModEnabled == true)
+		if (disposing == true && ModEnabled == true)
 		{
 			onDisable();
 		}

@@ -170,7 +170,7 @@ public class RespawnHandler : Script
                         RespawnPlayer(new Vector3(3343.703F, 3680.601F, 41.76837F), 352.7678F, reason, wasdead);
                         RespawnPed(DaddysLittleGirl_S3.franklin, new Vector3(3343.703F, 3680.601F, 41.76837F), 352.7678F);
                         RespawnPed(DaddysLittleGirl_S3.trevor, new Vector3(3343.703F, 3680.601F, 41.76837F), 352.7678F);
-                        World.SetRelationshipBetweenGroups(Relationship.Neutral, DaddysLittleGirl_S3.relationgroup2, DaddysLittleGirl_S3.relationgroup);
+                        World.SetRelationshipBetweenGroups(Relationship.Neutral, DaddysLittleGirl_S3.playerRelationgroup, DaddysLittleGirl_S3.relationgroup);
 
                         foreach (Ped p in DaddysLittleGirl_S3.ShootingGuys)
                         {
@@ -327,7 +327,7 @@ public class RespawnHandler : Script
                         DaddysLittleGirl_S4.Vehicles.Add(Utils.SpawnCar(VehicleHash.Buzzard, new Vector3(2408.268F, 3105.308F, 48.19858F), 237.2104F));
                         DaddysLittleGirl_S4.Vehicles.Add(Utils.SpawnCar(VehicleHash.Rebel, new Vector3(2327.929F, 3103.003F, 48.1578F), 344.9283F));
 
-                        World.SetRelationshipBetweenGroups(Relationship.Neutral, DaddysLittleGirl_S4.relationgroup2, DaddysLittleGirl_S4.relationgroup);
+                        World.SetRelationshipBetweenGroups(Relationship.Neutral, DaddysLittleGirl_S4.playerRelationgroup, DaddysLittleGirl_S4.relationgroup);
                         DaddysLittleGirl_S4.setup = new Boolean[] { true, false, false, false, false, false, false, false };
                         DaddysLittleGirl_S4.stage = 2;
 
@@ -487,7 +487,7 @@ public class RespawnHandler : Script
                             DaddysLittleGirl_Finale.GoToBlip.Remove();
                         }
 
-                        World.SetRelationshipBetweenGroups(Relationship.Neutral, DaddysLittleGirl_Finale.relationgroup2, DaddysLittleGirl_Finale.relationgroup);
+                        World.SetRelationshipBetweenGroups(Relationship.Neutral, DaddysLittleGirl_Finale.playerRelationgroup, DaddysLittleGirl_Finale.relationgroup);
                         Function.Call(Hash.SET_CUTSCENE_PED_COMPONENT_VARIATION, 23, 0, 0);
 
                         DaddysLittleGirl_Finale.setup = new Boolean[] { true, true, true, true, false, false, false, false, false, false, false };
