@@ -41,14 +41,14 @@ public class DaddysLittleGirl_Finale : Script
     private void onTick(object sender, EventArgs e) {
         if (MoreHeists.InMission && !MoreHeists.IsDeadOrFailed) {
             bool Busted = Function.Call < bool > (Hash.IS_PLAYER_BEING_ARRESTED, Game.Player, true);
-            if (Busted && MoreHeists.CurrentSetup == 5) //busted
+            if (Busted && MoreHeists.CurrentSetup == 5)
             {
                 Stop();
 
                 Utils.WasBusted();
             }
 
-            if (MoreHeists.CurrentSetup == 5 && !Busted) //setup
+            if (MoreHeists.CurrentSetup == 5 && !Busted)
             {
                 if (OwnVehicles.Count > 0 && OwnVehicles[0].IsDead) {
                     MoreHeists.IsDeadOrFailed = true;
@@ -68,7 +68,7 @@ public class DaddysLittleGirl_Finale : Script
                     Function.Call(Hash.CLEAR_PLAYER_WANTED_LEVEL, Game.Player);
                 }
             
-                if (stage == 1) //mission_a_1
+                if (stage == 1)
                 {
                     if (!setup[0]) {
                         Function.Call(Hash.SET_CLOCK_TIME, 23, 0, 0);
@@ -103,7 +103,7 @@ public class DaddysLittleGirl_Finale : Script
                         stage = 2;
                     }
                 }
-                else if (stage == 2) //post m_a_1
+                else if (stage == 2)
                 {
                     if (!setup[0]) {
                         UI.ShowSubtitle(MoreHeists.locale.getLang("Finale_Mission", "finale_mission_1"), 1000000);
@@ -181,7 +181,7 @@ public class DaddysLittleGirl_Finale : Script
                         }
                     }
                 }
-                else if (stage == 3) //mission_a_2
+                else if (stage == 3)
                 {
                     if (setup[3]) {
                         OwnVehicles[0].FreezePosition = true;
@@ -372,7 +372,7 @@ public class DaddysLittleGirl_Finale : Script
                         }
                     }
                 }
-                else if (stage == 4) //post m_a_2: post custody meeting
+                else if (stage == 4)
                 {
                     if (!setup[6]) {
                         if (PossibleLocs[1] != null && PossibleLocs[1].Exists()) {
@@ -441,7 +441,7 @@ public class DaddysLittleGirl_Finale : Script
                         }
                     }
                 }
-                else if (stage == 5) //mission_a_3
+                else if (stage == 5)
                 {
                     if (!setup[7]) {
                         UI.ShowSubtitle(MoreHeists.locale.getLang("Finale_Mission", "finale_mission_12"), 1000000);

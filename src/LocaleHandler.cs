@@ -3,7 +3,6 @@ using GTA;
 using GTA.Native;
 using GTA.Math;
 using System.Windows.Forms;
-using Keys = GTA.Control;
 
 public class LocaleHandler : Script
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using GTA;
 using GTA.Native;
 using GTA.Math;
-using Keys = GTA.Control;
 
 public class Utils : Script
 {

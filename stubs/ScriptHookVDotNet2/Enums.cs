@@ -46,9 +46,4 @@ namespace GTA
     {
         ChaletLondon, HouseScript, ChaletComprimeCologne, Pricedown,
     }
-
-    // Named by the mod's "using Keys = GTA.Control;" alias; no member is used.
-    public enum Control
-    {
-    }
 }
